@@ -1,0 +1,713 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using SHIELD;
+using eaft.decrypter;
+using System.IO;
+using System.IO.Compression;
+using System.Configuration;
+using SMP_WINDOWS.Helpers;
+using SMP_WINDOWS.Helpers.SecurePlayerCommunication;
+using SHIELD.Helpers;
+using ProductKeyBox;
+using System.ComponentModel;
+using ActivityOverlay;
+using System.Runtime.InteropServices;
+using System.Windows.Interop;
+using ZoomMeetingClient;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using NHotkey.Wpf;
+using NHotkey;
+using Microsoft.Web.WebView2.Core;
+using System.Web;
+using Num = System.Double;
+using SHIELD.Helpers.Inspector;
+using SHIELD.Webservice;
+using SecurePlayerCommunication;
+using SHIELD_Classes;
+using SMP_WINDOWS.Helpers.SyncDataServices;
+using static SHIELD.ActivationWindow;
+using System.Net.Sockets;
+using System.Net.NetworkInformation;
+using Microsoft.Web.WebView2.Wpf;
+
+namespace SMP_WINDOWS
+{
+    public partial class Adapter : Window, INotifyPropertyChanged
+    {
+
+        private void btnBrowsePackageForImport_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                string folderPath = "";
+
+                System.Windows.Forms.FolderBrowserDialog fbd =
+                    new System.Windows.Forms.FolderBrowserDialog();
+                System.Windows.Forms.DialogResult result = fbd.ShowDialog();
+
+                if (result == System.Windows.Forms.DialogResult.OK)
+                {
+                    folderPath = fbd.SelectedPath.ToString();
+                    String lastFileName="";
+                    try
+                    {
+                        string[] splitFilePath = folderPath.Split('\\');
+                        lastFileName = splitFilePath[(splitFilePath.Count() - 1)];
+                    }
+                    catch (Exception ex) { }
+
+                    //If package is valid, adding path to DB
+                    if (Directory.Exists(folderPath + "\\" + mediaPath.Split('\\')[0]) || Directory.Exists(folderPath + "\\" + mediaPathNew.Split('\\')[0]))
+                    {
+                        DB_Helper.getInstance().addPackagePath(folderPath);
+                        PopulatePackages();
+                    }
+                    else if (lastFileName == mediaPath.Split('\\')[0] || lastFileName == mediaPathNew.Split('\\')[0])
+                    {
+                        DB_Helper.getInstance().addPackagePath(folderPath.Replace(lastFileName, ""));
+                        PopulatePackages();
+                    }
+                    else
+                    {
+                        bool IsUpgradeFilePresent = false;
+                        string upgradeMediaPath = ConfigurationManager.AppSettings.Get("UpgradeMediaPath").Trim();
+                        string upgradeFile = ConfigurationManager.AppSettings.Get("UpgradeFile").Trim();
+                        if (Directory.Exists(folderPath + "\\" + upgradeMediaPath))
+                        {
+                            if (File.Exists(folderPath + "\\" + upgradeMediaPath + "\\" + upgradeFile)) IsUpgradeFilePresent = true;
+                        }
+                        else
+                        {
+                            
+                            if (lastFileName.ToLower() == upgradeMediaPath.ToLower())
+                            {
+                                if (File.Exists(folderPath + "\\" + upgradeFile)) IsUpgradeFilePresent = true;
+                            }
+                        }
+                        if (!IsUpgradeFilePresent)
+                        {
+                            MessageBox.Show("Main package not found for import, \nplease select 'Shield_Content(DND)' folder to import it.\nOR\nYou can use menu > 'Misc' > \n'Auto Detect Packages' option for automatic Main Package search",
+                                "Browse for Main Package failed!", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        }
+                        else
+                        {
+                            MessageBox.Show("Main package not found for import, \nplease select 'Shield_Content(DND)' folder to import it.\nOR\nYou can use menu > 'Misc' > \n'Auto Detect Packages' option for automatic Main Package search\n\nIt seems that you are trying to Upgrade a package.\nTo do that, please follow as below -\n1. click on 'Upgrade Package' (UP arrow) icon which is on top-right of package thumbnail\n2. select 'Shield_Content(DND)_upgrade' folder",
+                                "Browse for Main Package failed!", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex) { }
+        }
+
+        private void Tile_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                if (e.ClickCount == 1)
+                {
+                    if (((Border)sender).Tag.ToString() == "Reading")
+                    {
+                        ReadingSubLevel reading = new ReadingSubLevel();
+                        reading.Owner = this;
+                        Activity.EnqueueActivity(async t =>
+                        {
+                            reading.ShowDialog();
+                        });
+
+                    }
+                    else if (((Border)sender).Tag.ToString() == "Score")
+                    {
+                        ScoreSubLevel score = new ScoreSubLevel();
+                        score.Owner = this;
+                        Activity.EnqueueActivity(async t =>
+                        {
+                            score.ShowDialog();
+                        });
+                    }
+                }
+            }
+            catch (Exception ex) { }
+        }
+
+        private void btnPackage_RightClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                e.Handled = true;
+                if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
+
+                string packageName = ((MenuItem)sender).Tag.ToString();
+                CurrentPackageName = packageName;
+                string packagePath = FilePathClass.GetFilePath((MenuItem)sender);
+                CurrentPackagePath = packagePath;
+                string packagefullPath = packagePath + "\\" + packageName;
+
+                if (Directory.Exists(packagefullPath))
+                {
+                    ProcessStartInfo startInfo = new ProcessStartInfo
+                    {
+                        Arguments = packagefullPath,
+                        FileName = "explorer.exe"
+                    };
+
+                    Process.Start(startInfo);
+                }
+                else
+                {
+                    MessageBox.Show("Package not found!", "Warning", MessageBoxButton.OK);
+                }
+            }
+            catch (Exception ex) { }
+        }
+
+        private void btnImportedPackage_RightClick(object sender, RoutedEventArgs e)
+        {
+            
+            try
+            {
+                e.Handled = true;
+                if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
+
+                string packageName = ((MenuItem)sender).Tag.ToString();
+                CurrentPackageName = packageName;
+                string packagePath = FilePathClass.GetFilePath((MenuItem)sender);
+                CurrentPackagePath = packagePath;
+                String optionSelected = ((MenuItem)sender).CommandParameter.ToString();
+
+                string licenseKey = "-NA-";
+                string licenseKey_ = DB_Helper.getInstance().GetPackageLicenseByPackageID(packageName, packagePath);
+                if (licenseKey_ == "NoPID")
+                {                  
+                    string token = DB_Helper.getInstance().GetPackageToken(packageName, packagePath);
+                    List<string> licenseKeys = DB_Helper.getInstance().getActivationCodes(token);
+                    if (licenseKeys.Count > 0)
+                    {
+                        licenseKey = String.Join(",", licenseKeys);
+                    }
+                }
+                else if (licenseKey_ == "PIDButNoKey") { }
+                else licenseKey= licenseKey_;
+
+                if (optionSelected == "ShowLicense")
+                {
+                    MessageBox.Show(string.Format("Please note below license key which is used to import this package.\n{0}", licenseKey), string.Format("License key for '{0}'", CurrentPackageName), MessageBoxButton.OK);
+                    return;
+                }
+
+                string messageForPopup = "";
+                string captionForPopup = "";
+                if (optionSelected == "CheckForUpdates")
+                {
+                    CheckForOnlinePackageUpdates(packageName);
+
+                    return;
+                }
+                else if (optionSelected == "UnImport")
+                {
+                    messageForPopup = string.Format("You are about to un import the package.\nPlease note below license key for importing it again when player asks for it.\n{0}\n\nAfter un importing the package you can't access the package contents.\nPackage will still appears under 'Packages not imported' list, there you can import it again.\nClick on 'Yes' to un import the package.", licenseKey);
+                    captionForPopup = string.Format("Un import '{0}'", CurrentPackageName);
+                }
+                else if (optionSelected == "Delete")
+                {
+                    messageForPopup = string.Format("You are about to delete the package.\nPlease note below license key which is used to import this package.\n{0}\n\nAfter deleting the package you can't access the package contents \nand this process will even delete package contents physically if it is inside writable media.\nClick on 'Yes' to delete the package.", licenseKey);
+                    captionForPopup = string.Format("Delete '{0}'", CurrentPackageName);
+                }
+
+                MessageBoxResult result = MessageBox.Show(messageForPopup, captionForPopup, MessageBoxButton.YesNo);
+
+                if (result == MessageBoxResult.Yes)
+                {
+                    int pack_ID = DB_Helper.getInstance().getPackageID(packageName, packagePath);
+                    DB_Helper.getInstance().deleteLiveStreamForPackage(Convert.ToString(pack_ID));
+                    DB_Helper.getInstance().deleteMediaForPackage(Convert.ToString(pack_ID));
+                    DB_Helper.getInstance().deleteTokenForPackage(Convert.ToString(pack_ID));
+                    DB_Helper.getInstance().deletePackageByID(Convert.ToString(pack_ID));
+                    DB_Helper.getInstance().deletePackageAndMedia(packageName, packagePath);
+
+                    fnRefresh();
+                }
+            }
+            catch (Exception ex) { }
+        }
+
+        private void btnUpgradePackage_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                e.Handled = true;
+                if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
+
+                string packageName = ((Button)sender).Tag.ToString();
+                CurrentPackageName = packageName;
+                string packagePath = FilePathClass.GetFilePath((Button)sender);
+                CurrentPackagePath = packagePath;
+                CurrentPackagePath = FilePathClass.GetFilePath((Button)sender);
+                CurrentPackageName = ((Button)sender).Tag as string;
+                if (!Directory.Exists(Path.Combine(CurrentPackagePath, CurrentPackageName)))
+                {
+                    MessageBox.Show("Either Package folder has been renamed or moved.\nEnsure that Folder and files are available in the directory \nwhich you can see when you hover the mouse over package\nOR\nRight click -> Un Import the package and then Browse new package\nto shield_content(DND) folder where content is available\n\nFor more details look at Troubleshooting Document/Video.",
+                                "Package folder not found!", MessageBoxButton.OK);
+                    return;
+                }
+                String folderPathNew = "";
+                string upgradeMediaPath = ConfigurationManager.AppSettings.Get("UpgradeMediaPath").Trim();
+                string upgradeFile = ConfigurationManager.AppSettings.Get("UpgradeFile").Trim();
+                string folderPath = "";
+                System.Windows.Forms.FolderBrowserDialog fbd =
+                    new System.Windows.Forms.FolderBrowserDialog();
+                System.Windows.Forms.DialogResult result = fbd.ShowDialog();
+                if (result == System.Windows.Forms.DialogResult.OK)
+                {
+                    folderPath = fbd.SelectedPath.ToString();
+                    String lastFileNameUpgrade = "";
+                    try
+                    {
+                        string[] splitFilePath = folderPath.Split('\\');
+                        lastFileNameUpgrade = splitFilePath[(splitFilePath.Count() - 1)];
+                    }
+                    catch (Exception ex) { }
+
+                    if (Directory.Exists(folderPath + "\\" + upgradeMediaPath))
+                    {
+                        folderPathNew = folderPath + "\\" + upgradeMediaPath;
+                        if (!File.Exists(folderPath + "\\" + upgradeMediaPath + "\\" + upgradeFile))
+                        {
+                            MessageBox.Show("This Package is not valid for Upgrade.",
+                            "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            return;
+                        }
+                    }
+                    else if (lastFileNameUpgrade.ToLower() == upgradeMediaPath.ToLower())
+                    {
+                        folderPathNew = folderPath;
+                        if (!File.Exists(folderPath + "\\" + upgradeFile))
+                        {
+                            MessageBox.Show("This Package is not valid for Upgrade.",
+                            "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            return;
+                        }
+                    }
+                    else
+                    {
+                        bool IsMediaPathNewPresent = false;
+                        string mediaPathNew_ = ConfigurationManager.AppSettings.Get("MediaPathNew").Trim();
+                        if (Directory.Exists(folderPath + "\\" + mediaPathNew_))
+                        {
+                            IsMediaPathNewPresent = true;
+                        }
+                        else if (lastFileNameUpgrade.ToLower() == mediaPathNew_.ToLower())
+                        {
+                            IsMediaPathNewPresent = true;
+                        }
+                        if (!IsMediaPathNewPresent)
+                        {
+                            MessageBox.Show("Upgrade package not found for selected package upgrade,\nplease select 'Shield_Content(DND)_Upgrade' folder.",
+                            "Browse for upgrade package failed!", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            return; //Only need this for Upgrade Package, So returning without going through entire flow
+                        }
+                        else
+                        {
+                            MessageBox.Show("Upgrade package not found for selected main package,\nplease select 'Shield_Content(DND)_Upgrade' folder.\n\nIn case you want to browse Main Package.\nplease follow steps as below -\n1. click on 'Browse main package' icon which is on top-right of the screen\n2. select 'Shield_Content(DND)' folder\nOR\nYou can use menu > 'Misc' > \n'Auto Detect Packages' option for automatic package search",
+                             "Browse for Upgrade Package failed!", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        }
+                        return;
+                    }
+                }
+                else return;
+
+                Dictionary<string, string> dic_SK_Token = DB_Helper.getInstance().GetPackageSKAndToken(packageName, packagePath);
+                if (dic_SK_Token.Count() > 0)
+                {
+                    dic_SK_Token.Add("pkgName", packageName);
+                    dic_SK_Token.Add("pkgPath", packagePath);
+                    dic_SK_Token.Add("upgradePkgPath", Path.GetFullPath(folderPathNew));
+                    popup = new PopUp();
+
+                    popup.ProgressLable.Text = "Preparing the package for upgrade, this may take few seconds/minutes depending on your system configuration.";
+                    if (!popup.IsActive)
+                    {
+                        popup.Owner = this;
+                        enableCloseWindow = false;
+                        popup.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                        popup.Show();
+                        isPopUpActive = true;
+                    }
+                    BackgroundWorker bw = new BackgroundWorker();
+                    bw.WorkerReportsProgress = true;
+                    bw.DoWork += startUpgradingPackage;
+                    bw.RunWorkerCompleted += doneUpgradingPackage;
+                    bw.RunWorkerAsync(dic_SK_Token);
+                }
+            }
+            catch (Exception ex) { }
+        }
+
+        private void btnRenewLicense_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if(e!=null) e.Handled = true;
+                if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
+
+                string packageName = ((Button)sender).Tag.ToString();
+                string packagePath = FilePathClass.GetFilePath((Button)sender);
+                if(!Directory.Exists(Path.Combine(packagePath, packageName)))
+                {
+                    MessageBox.Show("Either Package folder has been renamed or moved.\nEnsure that Folder and files are available in the directory \nwhich you can see when you hover the mouse over package\nOR\nRight click -> Un Import the package and then Browse new package\nto shield_content(DND) folder where content is available\n\nFor more details look at Troubleshooting Document/Video.",
+                                "Package folder not found!", MessageBoxButton.OK);
+                    return;
+                }
+
+                string loginID = DB_Helper.getInstance().getStudentLoginID();
+                string password = DB_Helper.getInstance().getStudentLoginPassword();
+                string token = DB_Helper.getInstance().GetPackageToken(packageName, packagePath);
+                string old_ActivationCode = DB_Helper.getInstance().getActivationCode(token);
+                string new_ActivationCode = "";
+                ServerSettings Settings = DB_Helper.getInstance().getServerSettings();
+                string macAddress = Utils.GetMACAddress(null);
+
+                if (Settings == null)
+                {
+                    MessageBox.Show("Please verify server settings and try again. For more information, \nplease contact support team.", "Invalid Server Settings", MessageBoxButton.OK, MessageBoxImage.Stop);
+                }
+                else
+                {
+                    ProductKeyBox.ProductKeyBox textInputBox = new ProductKeyBox.ProductKeyBox(4, null, "");
+                    Dictionary<string, string> tokenVerificationDic = null;
+                    Dictionary<string, string> serverDateTimeDic = null;
+
+                    while (true)
+                    {
+                        try
+                        {                            
+                            tokenVerificationDic = null;
+                            serverDateTimeDic = null;
+                            if (textInputBox.ShowDialog() == System.Windows.Forms.DialogResult.OK) new_ActivationCode = textInputBox.KeyParts[0] + "-" + textInputBox.KeyParts[1] + "-" + textInputBox.KeyParts[2] + "-" + textInputBox.KeyParts[3];
+                            else return;
+
+                            if (new_ActivationCode == old_ActivationCode)
+                            {
+                                textInputBox.ErrorMessage = "You've entered old activation code, \nplease enter new activation code.";
+                                continue;
+                            }
+                            else
+                            {
+                                popup = new PopUp();
+                                popup.ProgressLable.Text = "License renewal is in progresss. \nIt may take some time depending on your system configuration..";
+                                popup.Show();
+                                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    string getServerDateTimeURL = "http://" + Settings.getIP() + ":" + Settings.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.GET_SERVER_DATETIME;
+                                    serverDateTimeDic = Utils.callWebService(getServerDateTimeURL);
+                                }));
+                                if (serverDateTimeDic != null)
+                                {
+                                    string currentdate = serverDateTimeDic["dateTime"].ToString();
+                                    DateTime DateNTimeIST = DateTime.ParseExact(currentdate, "M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
+                                    DateTime Server_clock = TimeZoneInfo.ConvertTime(DateNTimeIST, TimeZoneInfo.FindSystemTimeZoneById("India Standard Time"), TimeZoneInfo.Local);
+                                    DateTime PC_Clock = DateTime.UtcNow;
+                                    DateTime PC_Date = PC_Clock.Date;
+                                    DateTime PC_DateCompare = TimeZoneInfo.ConvertTimeToUtc(Server_clock, TimeZoneInfo.Local).Date;
+                                    if (PC_Date != PC_DateCompare)
+                                    {
+                                        popup.Close();
+                                        popup = null;
+                                        MessageBox.Show("Can't proceed as system date has been modified!", "License renewal failed!", MessageBoxButton.OK, MessageBoxImage.Stop);
+                                        return;
+                                    }
+                                }
+                                else
+                                {
+                                    popup.Close();
+                                    popup = null;
+                                    MessageBox.Show("Some error occurred!, please try again or \n contact support team.", "License renewal failed!", MessageBoxButton.OK, MessageBoxImage.Stop);
+                                    return;
+                                }
+                                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    popup.ProgressLable.Text = "License renewal is in progresss. \nIt may take some time depending on your system configuration..";
+                                    string verifyTokenURL = "http://" + Settings.getIP() + ":" + Settings.getPort() + "/Service.asmx/"
+                                                               + "CheckTokenAndActivationCode?MacAddress=" + java.net.URLEncoder.encode(macAddress, "UTF-8") + "&Token=" + java.net.URLEncoder.encode(token, "UTF-8")
+                                                               + "&BuildNumber=" + java.net.URLEncoder.encode("Windows", "UTF-8") + "&ModelNumber=" + java.net.URLEncoder.encode("Windows-Build", "UTF-8")
+                                                               + "&studentLoginId=" + java.net.URLEncoder.encode(loginID, "UTF-8") + "&pwd=" + java.net.URLEncoder.encode(password, "UTF-8")
+                                                               + "&ActivationCode=" + java.net.URLEncoder.encode(new_ActivationCode, "UTF-8");
+                                    tokenVerificationDic = Utils.callWebService(verifyTokenURL);
+                                }));
+
+                                if (tokenVerificationDic == null || tokenVerificationDic.Count == 0)
+                                {
+                                    textInputBox.ErrorMessage = "Some error occurred!, please try again or \n contact support team.";
+                                    popup.Close();
+                                    popup = null;
+                                    continue;
+                                }
+
+                                if (tokenVerificationDic["status"].Equals("true"))
+                                {
+                                    string secKey = tokenVerificationDic["securityKey"];
+
+                                    string startDate = tokenVerificationDic["startDate"];
+                                    string endDate = tokenVerificationDic["endDate"];
+
+                                    if (secKey != null && secKey.Trim().Length > 0)
+                                    {
+                                        if (startDate != null && !startDate.Trim().Equals("") && endDate != null && !endDate.Trim().Equals(""))
+                                        {
+                                            DateTime startDateUtc = TimeZoneInfo.ConvertTimeToUtc(Utils.getDateTimeFromMills(startDate), TimeZoneInfo.Local);
+                                            DateTime PCDateTimeUTCForLicenseRenewal = DateTime.UtcNow;
+                                            if (startDateUtc.Date <= PCDateTimeUTCForLicenseRenewal.Date &&
+                                                PCDateTimeUTCForLicenseRenewal.Date < TimeZoneInfo.ConvertTimeToUtc(Utils.getDateTimeFromMills(endDate), TimeZoneInfo.Local).Date)
+                                            {
+                                            }
+                                            else
+                                            {
+                                                textInputBox.ErrorMessage = "This package is accessible from " + Utils.getDateTimeFromMills(startDate).Date.ToString("dd-MMM-yyyy") + " to " + Utils.getDateTimeFromMills(endDate).Date.ToString("dd-MMM-yyyy") + ".\nPlease activate package with valid license key or contact support team.";
+                                                popup.Close();
+                                                popup = null;
+                                                continue;
+                                            }
+                                        }
+                                        else if (startDate != null && !startDate.Trim().Equals(""))
+                                        {
+                                            DateTime startDateUtc = TimeZoneInfo.ConvertTimeToUtc(Utils.getDateTimeFromMills(startDate), TimeZoneInfo.Local);
+                                            DateTime PCDateTimeUTCForLicenseRenewal = DateTime.UtcNow;
+                                            if (startDateUtc.Date <= PCDateTimeUTCForLicenseRenewal.Date)
+                                            {
+                                            }
+                                            else
+                                            {
+                                                textInputBox.ErrorMessage = "This package is accessible from " + Utils.getDateTimeFromMills(startDate).Date.ToString("dd-MMM-yyyy") + ".\nPlease activate package with valid license key or contact support team.";
+                                                popup.Close();
+                                                popup = null;
+                                                continue;
+                                            }
+                                        }
+                                        else if (endDate != null && !endDate.Trim().Equals(""))
+                                        {
+                                            DateTime PCDateTimeUTCForLicenseRenewal = DateTime.UtcNow;
+                                            if (PCDateTimeUTCForLicenseRenewal.Date < TimeZoneInfo.ConvertTimeToUtc(Utils.getDateTimeFromMills(endDate), TimeZoneInfo.Local).Date)
+                                            {
+                                            }
+                                            else
+                                            {
+                                                textInputBox.ErrorMessage = "This package is expired on " + Utils.getDateTimeFromMills(endDate).Date.ToString("dd-MMM-yyyy") + ".\nPlease activate package with valid license key or contact support team.";
+                                                popup.Close();
+                                                popup = null;
+                                                continue;
+                                            }
+                                        }
+
+                                        System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                                        {
+                                            convertAndAdd = new ConvertAndAdd(packagePath, loginID, password, Settings.getIP(), Settings.getPort(), "Windows", "Windows-Build");
+                                            convertAndAdd.writePackageConfiguration(packagePath, "StartDate:" + startDate + "-ExpiryDate:" + endDate, secKey);
+                                            convertAndAdd.writeLicense(packagePath, new_ActivationCode);
+                                            DB_Helper.getInstance().updatePackageStartNExpiryDate(new Package(packageName, packagePath, Utils.Millis + "", true, "YetToBeDecided", startDate, endDate));
+                                            DB_Helper.getInstance().UpdatePackageOpenLimit(packageName, packagePath);
+                                            DB_Helper.getInstance().updateActivationKeyForLicenseRenewal(token, secKey, old_ActivationCode, new_ActivationCode);
+                                            popup.Close();
+                                            popup = null;
+                                            MessageBox.Show("Package is renewed with new license, \n you can browse through the package contents now.", "Renewal successful!", MessageBoxButton.OK, MessageBoxImage.Information);
+                                        }));
+                                        Application.Current.Dispatcher.BeginInvoke(new Action(() => {
+                                            SHIELD.Helpers.SyncData.GetServerMacAddressUpdateStatus();
+                                        }));
+                                        fnRefresh();
+                                        return;
+                                    }
+                                }
+                                else
+                                {
+                                    textInputBox.ErrorMessage = tokenVerificationDic["message"];
+                                    popup.Close();
+                                    popup = null;
+                                    continue;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show("Error occurred, please contact support team", "Error!", MessageBoxButton.OK, MessageBoxImage.Stop);
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex) { }
+
+        }
+
+        private void BntTestOnline_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (fnCheckRecodersAndMonitors()) return;
+
+                string url = Convert.ToString(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
+                LivePlayer liveController = new SHIELD.LivePlayer(url, "");              
+                liveController.Show();
+               
+            }
+            catch (Exception ex) { }
+        }
+
+        private void miOnlinePackages_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                OnlinePackages.OnlinePackages model = new OnlinePackages.OnlinePackages();
+                model.Owner = this;
+                model.Closed += (a, b) => {
+                    try
+                    {
+                        if (Application.Current.Resources["Adapter.fnRefresh"] != null)
+                        {
+                            if (Convert.ToBoolean(Application.Current.Resources["Adapter.fnRefresh"]))
+                            {
+                                Application.Current.Resources["Adapter.fnRefresh"] = null;
+                                fnRefresh();
+                            }
+                        }
+                    }
+                    catch (Exception ex) { }
+                };
+                Activity.EnqueueActivity(async t =>
+                {
+                    model.ShowDialog();
+                });
+            }
+            catch (Exception ex) { }
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            System.Windows.Application.Current.Shutdown();
+        }
+
+        public static void SetOwner(System.Windows.Forms.Form form, System.Windows.Window owner)
+        {
+            try
+            {
+                var wih = new WindowInteropHelper(owner);
+                var hwnd = wih.Handle;
+                SetWindowLong(new HandleRef(form, form.Handle), -8, hwnd.ToInt32());
+            }
+            catch (Exception ex) { }
+        }
+
+        private void BtnShowWatchHistory_OnClick(object sender, RoutedEventArgs e)
+        {
+            var model = new SHIELD.WatchHistory.WatchHistoryWindow();
+            model.Owner = this;
+            model.Show();
+        }
+
+        private void CheckForOnlinePackageUpdates(string packageName)
+        {
+            SHIELD.Helpers.TBL_ONLINE_PACKAGE package = DB_Helper.getInstance().getOnlinePackageByName(packageName);
+            if (package != null && package.package_name != null)
+            {
+                UpdateOnlinePackage(package);
+            }
+            else
+            {
+                System.Windows.MessageBox.Show("Package can't be updated.", "Only online packages can be updated.", MessageBoxButton.OK, MessageBoxImage.Stop);
+                return;
+            }
+        }
+
+        public async void UpdateOnlinePackage(SHIELD.Helpers.TBL_ONLINE_PACKAGE package)
+        {
+            Utils.LogFile("Package update Started", package.package_name, "UpdateOnlinePackage");
+            string parentFolder = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            string localAppData = System.IO.Path.Combine(parentFolder, "iSPW_OnlinePackages");
+            CancellationTokenSource cancelSource = new CancellationTokenSource();
+            popup = new PopUp();
+            popup.Owner = this;
+            popup.ProgressLable.Text = "Checking for updates...Wait Please !";
+            popup.BtnClose.Visibility = Visibility.Visible;
+            popup.BtnClose.Click += (a, b) => {
+                cancelSource.Cancel();
+                popup.Close();
+            };
+            popup.Show();
+
+            string metadataFilePath = package.package_url + "/Shield_Content(DND)/" + "metadata_test.zip";
+
+            if (!Utils.CheckNetworkConnectivity(true))
+            {
+                Utils.LogFile("Non network found!", "No network found while trying to update online package", "UpdateOnlinePackage");
+                return;
+
+            }
+            await Task.Factory.StartNew(() =>
+            {
+                
+                string packagePath = localAppData + @"\" + package.package_name;
+                Guid BGuid = Guid.NewGuid();
+                string tempPackagePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(),"SHIELD" + BGuid.ToString());
+                System.IO.Directory.CreateDirectory(tempPackagePath);
+                MyDownloader downloader;
+                try
+                {
+                    downloader = new MyDownloader(metadataFilePath, tempPackagePath, 8);
+                    downloader.startDownload();
+                }
+                catch (Exception ex)
+                {
+                    
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {                         
+                        popup.Close();
+                        Utils.LogFile(ex.Message, ex.ToString(), "");
+                        MessageBox.Show("Error while downloading package.","Online package",MessageBoxButton.OK, MessageBoxImage.Information);
+                    }));
+                    return;
+                }
+                try
+                {                    
+                    string zipPath = Path.Combine(tempPackagePath, metadataFilePath.Split('/').Last());
+                    ZipFile.ExtractToDirectory(zipPath, tempPackagePath);
+                    File.Delete(zipPath);
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        popup.Close();
+                        Utils.LogFile(ex.Message, ex.ToString(), "");
+                        MessageBox.Show("Error while extracting package", "Online package", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }));
+                    return;
+                }
+                try
+                {
+                    string videoPath = DB_Helper.getInstance().Get_media_by_packageName(package.package_name).First().token;
+                    Utils.LogFile("Comparison started---------", "CompareDirectories", "");
+                    CompareDirectories(packagePath + "\\" + "Shield_Content(DND)" + "\\" + package.package_name, tempPackagePath + "\\" + "Shield_Content(DND)" + "\\" + package.package_name, package, videoPath);
+                    Utils.LogFile("Comparison ended---------", "CompareDirectories", "");
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        popup.Close();
+                        Utils.LogFile(ex.Message, ex.ToString(), "");
+                        MessageBox.Show("Error while comparing packages", "Online package", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }));
+                }
+            }, cancelSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            popup.Close();
+            popup = null;
+            MessageBox.Show("Package update is completed successfully.", "Completed Successfully", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace DeleteFile
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            string filename = "";
+
+            // The last non-empty argument wins. With no arguments the name stays empty, which
+            // gives "ispw_.db" and ".exe".
+            foreach (var arg in args)
+            {
+                if (arg != null && arg != "")
+                {
+                    filename = arg;
+                }
+            }
+            string processName = "";
+            // Dots are checked before spaces, so "My App.x" becomes "ispw_my appx.db". Only names
+            // with a dot or a space are lowercased.
+            if (filename.Contains("."))
+            {
+                processName = "ispw_"+filename.Replace(".", "").ToLower()+ ".db";
+            }
+            else if (filename.Contains(" "))
+            {
+                processName = "ispw_" + filename.Replace(" ", "").ToLower() + ".db";
+            }
+            else
+            {
+                processName = "ispw_" + filename + ".db";
+            }
+            // The name "top" maps to a different data file.
+            if (processName == "ispw_top.db")
+            {
+                processName = "ispw_topgmat.db";
+            }
+            
+            string exeName = filename + ".exe";
+            string processNameContains = filename;
+
+            var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+
+            FileInfo myFile = new FileInfo(localAppData + "\\"+processName);
+
+            var oProc = Process.GetProcesses().Where( n => n.ProcessName.Contains(processNameContains)).FirstOrDefault();
+
+
+            #region
+
+            if (File.Exists(localAppData + "\\" + processName))
+            {
+
+
+                // This spins without any pause until an exclusive open succeeds, so the delete
+                // below only runs once no other handle holds the file.
+                do
+                {
+
+                } while (IsFileLocked(myFile));
+
+                File.Delete(localAppData + "\\" + processName);
+
+            }
+            #endregion
+
+           
+            
+            string path = localAppData + "\\" + "IXVORO";
+            if (System.IO.Directory.Exists(path))
+            {
+                // The delete is recursive and removes every subfolder and file.
+                System.IO.Directory.Delete(path, true);
+            }
+
+            var cmdProcess2 = new Process
+            {
+                StartInfo =
+                {
+                    UseShellExecute = false,
+                    FileName=exeName
+                }
+            };
+
+            cmdProcess2.Start();
+        }
+
+        static bool IsFileLocked(FileInfo file)
+        {
+            try
+            {
+                // FileShare.None makes the open throw an IOException whenever any other handle is
+                // open.
+                using (FileStream stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    stream.Close();
+                }
+            }
+            catch (IOException)
+            {
+                //the file is unavailable because it is:
+                //still being written to
+                //or being processed by another thread
+                //or does not exist (has already been processed)
+                return true;
+            }
+
+            //file is not locked
+            return false;
+        }
+    }
+}
