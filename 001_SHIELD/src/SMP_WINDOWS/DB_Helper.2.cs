@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Finisar.SQLite;
 using System.Windows.Forms;
-using SMP_WINDOWS.Forms;
 using SHIELD;
-using static SHIELD.Helpers;
+using SHIELD.Helpers;
+using Helpers = SHIELD.Helpers;
+using WatchHistory = SHIELD.WatchHistory;
 using System.Media;
 using System.Data.SqlClient;
 
@@ -239,7 +240,7 @@ namespace SMP_WINDOWS
                 command.CommandText = sql;
                 command.CommandTimeout = 0;
                 command.ExecuteNonQuery();
-
+                result = true;
             }
             catch (Exception)
             {
@@ -435,7 +436,7 @@ namespace SMP_WINDOWS
                 command.CommandText = sql;
                 command.CommandTimeout = 0;
                 command.ExecuteNonQuery();
-
+                result = true;
             }
             catch (Exception)
             {
@@ -469,7 +470,7 @@ namespace SMP_WINDOWS
                 command.CommandText = sql;
                 command.CommandTimeout = 0;
                 command.ExecuteNonQuery();
-
+                result = true;
             }
             catch (Exception)
             {
@@ -506,7 +507,7 @@ namespace SMP_WINDOWS
                 command.CommandText = sql;
                 command.CommandTimeout = 0;
                 command.ExecuteNonQuery();
-
+                result = true;
             }
             catch (Exception)
             {
@@ -545,7 +546,7 @@ namespace SMP_WINDOWS
                 command.CommandText = sql;
                 command.CommandTimeout = 0;
                 command.ExecuteNonQuery();
-
+                result = true;
             }
             catch (Exception)
             {
@@ -964,6 +965,87 @@ namespace SMP_WINDOWS
                 Utils.LogFile(e.Message, e.ToString(), "");
             }
             return records;
+        }
+
+        /// <summary>
+        /// The student signed in on this device, or null before the first sign-in.
+        /// </summary>
+        public StudentProfile getStudentProfile()
+        {
+            return firstRow("SELECT LoginID, Name, Password FROM " + PROFILE_TABLE_NAME + " LIMIT 1", reader => new StudentProfile(
+                Convert.ToString(reader["LoginID"]), Convert.ToString(reader["Name"]), Convert.ToString(reader["Password"])), null);
+        }
+
+        public string getStudentLoginID()
+        {
+            return getStudentProfile()?.getLoginID() ?? "";
+        }
+
+        public string getStudentLoginPassword()
+        {
+            return getStudentProfile()?.getPassword() ?? "";
+        }
+
+        public bool changeStudentPassword(StudentProfile profile)
+        {
+            return changeRows("UPDATE " + PROFILE_TABLE_NAME + " SET Password = @p1 WHERE LoginID = @p0", profile.getLoginID(), profile.getPassword());
+        }
+
+        /// <summary>
+        /// The server's address, or null until it has been entered.
+        /// </summary>
+        public ServerSettings getServerSettings()
+        {
+            return firstRow("SELECT IP, Port FROM " + SERVER_SETTINGS_TABLE_NAME + " LIMIT 1", reader => new ServerSettings(
+                Convert.ToString(reader["IP"]), Convert.ToString(reader["Port"])), null);
+        }
+
+        /// <summary>
+        /// The device's one metadata row; never null.
+        /// </summary>
+        public TBL_METADATA getMetaData()
+        {
+            return firstRow("SELECT * FROM " + sTBL_METADATA + " LIMIT 1", reader => new TBL_METADATA
+            {
+                AppVersion = (float)Convert.ToDouble(reader[TBL_METADATA.COLUMN_NAMES.AppVersion]),
+                IsDeviceEnabled = Convert.ToBoolean(reader[TBL_METADATA.COLUMN_NAMES.IsDeviceEnabled]),
+                DeviceConnectedToServerOn = Convert.ToString(reader[TBL_METADATA.COLUMN_NAMES.DeviceConnectedToServerOn]),
+                LastDataUploadDate = Convert.ToString(reader[TBL_METADATA.COLUMN_NAMES.LastDataUploadDate]),
+                LastDataDownloadDate = Convert.ToString(reader[TBL_METADATA.COLUMN_NAMES.LastDataDownloadDate]),
+                IsLocalMacAddressUpdated = Convert.ToBoolean(reader[TBL_METADATA.COLUMN_NAMES.IsLocalMacAddressUpdated]),
+                ServerMacAddressUpdateStatus = Convert.ToInt32(reader[TBL_METADATA.COLUMN_NAMES.ServerMacAddressUpdateStatus]),
+                HDMI_VGA_Enabled = Convert.ToBoolean(reader[TBL_METADATA.COLUMN_NAMES.HDMI_VGA_Enabled]),
+                Max_Screen_Size = Convert.ToInt32(reader[TBL_METADATA.COLUMN_NAMES.Max_Screen_Size]),
+                LastPlayerParamsSyncedOn = Convert.ToString(reader[TBL_METADATA.COLUMN_NAMES.LastPlayerParamsSyncedOn]),
+                LastLiveStreamSyncedOn = Convert.ToString(reader[TBL_METADATA.COLUMN_NAMES.LastLiveStreamSyncedOn]),
+                LastScreenCaptureAppsSyncedOn = Convert.ToString(reader[TBL_METADATA.COLUMN_NAMES.LastScreenCaptureAppsSyncedOn])
+            }, new TBL_METADATA());
+        }
+
+        /// <summary>
+        /// The live sessions of the imported package with this id; an empty list when there are
+        /// none.
+        /// </summary>
+        public List<LiveStreamDetails> getLiveStreamDetailsForPackage(string packageId)
+        {
+            return allRows("SELECT * FROM " + sTBL_LIVE_STREAM + " WHERE pId = @p0", reader => new LiveStreamDetails
+            {
+                liveId = Convert.ToInt32(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.liveId]),
+                subject = Convert.ToString(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.subject]),
+                description = Convert.ToString(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.description]),
+                date = string.IsNullOrEmpty(Convert.ToString(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.date])) ? (long?)null : Convert.ToInt64(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.date]),
+                timeFrom = Convert.ToString(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.timeFrom]),
+                timeTo = Convert.ToString(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.timeTo]),
+                sourceProvider = Convert.ToInt32(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.sourceProvider]),
+                liveUrl = Convert.ToString(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.liveUrl]),
+                status = Convert.ToInt32(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.status]),
+                playerUrl = Convert.ToString(reader[Helpers.TBL_LIVE_STREAM.COLUMN_NAMES.playerUrl])
+            }, packageId);
+        }
+
+        public bool deleteLiveStreamForPackage(string packageId)
+        {
+            return changeRows("DELETE FROM " + sTBL_LIVE_STREAM + " WHERE pId = @p0", packageId);
         }
     }
 

@@ -1,5 +1,5 @@
 using Finisar.SQLite;
-using SMP_WINDOWS.SHIELD;
+using SHIELD.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,7 +95,7 @@ namespace SMP_WINDOWS
             }
             catch (Exception ex)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString(), "");
                 return false;
             }
@@ -144,7 +144,7 @@ namespace SMP_WINDOWS
             }
             catch (Exception ex)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString(), "");
                 return false;
             }
@@ -207,7 +207,7 @@ namespace SMP_WINDOWS
             }
             catch (Exception ex)
             {
-                cmd.Transaction.Rollback();
+                cmd?.Transaction?.Rollback();
                 Utils.LogFile(ex.Message, ex.ToString(), "");
                 return false;
             }
@@ -789,6 +789,35 @@ namespace SMP_WINDOWS
                 cmd = null;
             }
             return null;
+        }
+
+        /// <summary>
+        /// The row of the test paper with this Id, or null.
+        /// </summary>
+        public TESTS_TABLE getTEST(string testId)
+        {
+            return firstRow("SELECT * FROM " + sTESTS_TABLE + " WHERE ID = @p0", reader => new TESTS_TABLE
+            {
+                ID = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.ID]),
+                Name = Convert.ToString(reader[TESTS_TABLE.COLUMN_NAMES.Name]),
+                Path = Convert.ToString(reader[TESTS_TABLE.COLUMN_NAMES.Path]),
+                Status = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.Status]),
+                PausedState = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.PausedState]),
+                RemainingTime = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.RemainingTime]),
+                Score = (float)Convert.ToDouble(reader[TESTS_TABLE.COLUMN_NAMES.Score]),
+                TotalMarks = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.TotalMarks]),
+                AttemptedCount = Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.AttemptedCount])
+            }, null, testId);
+        }
+
+        /// <summary>
+        /// 0 when the test at this path was never taken, 1 while an attempt is paused, else its
+        /// Status (3 once submitted).
+        /// </summary>
+        public int CheckForTestHistory(string testName, string fullPath)
+        {
+            return firstRow("SELECT Status, PausedState FROM " + sTESTS_TABLE + " WHERE Name = @p0 AND Path = @p1", reader =>
+                Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.PausedState]) != 0 ? 1 : Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.Status]), 0, testName, fullPath);
         }
     }
 }

@@ -2340,7 +2340,7 @@ namespace SMP_WINDOWS
                 isFolder = false;
                 string imageSourcePath = "";
                 string relativefullName = fullName.Replace(currentPkgPath, "");
-                string thumbnailRelativePath = SHIELD.Helpers.DB_Helper.getInstance().getThumbnailsPathForPackagedFile(relativefullName);
+                string thumbnailRelativePath = DB_Helper.getInstance().getThumbnailsPathForPackagedFile(relativefullName);
                 if (thumbnailRelativePath.Trim() != "")
                 {
                     var thumbsFolder = System.Configuration.ConfigurationManager.AppSettings.Get("thumbsFolder");

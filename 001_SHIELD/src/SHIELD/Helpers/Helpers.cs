@@ -1,6 +1,3 @@
-using ProductKeyBox;
-using SHIELD.DB_Tables;
-using SQLite;
 using System.IO;
 
 namespace SHIELD.Helpers
@@ -213,6 +210,51 @@ namespace SHIELD.Helpers
             public static readonly string TopicID = "TopicID";
             public static readonly string AttemptedMarks = "AttemptedMarks";
             public static readonly string MarksGained = "MarksGained";
+        }
+    }
+
+    internal class COMPANY_TABLE
+    {
+        public static class COLUMN_NAMES
+        {
+            public static readonly string ID = "ID";
+            public static readonly string Name = "Name";
+        }
+    }
+
+    internal class SUBJECTS_TABLE
+    {
+        public static class COLUMN_NAMES
+        {
+            public static readonly string ID = "ID";
+            public static readonly string Name = "Name";
+            public static readonly string CompetitionID = "CompetitionID";
+            public static readonly string AttemptedMarks = "AttemptedMarks";
+            public static readonly string MarksGained = "MarksGained";
+        }
+    }
+
+    internal class QUESTION_BANK_TABLE
+    {
+        public static class COLUMN_NAMES
+        {
+            public static readonly string ID = "ID";
+            public static readonly string Question = "Question";
+            public static readonly string Type = "Type";
+            public static readonly string DifficultyLevel = "DifficultyLevel";
+            public static readonly string Year = "Year";
+            public static readonly string MaxMarks = "MaxMarks";
+            public static readonly string NegativeMarks = "NegativeMarks";
+            public static readonly string Answer = "Answer";
+            public static readonly string AnswerValue = "AnswerValue";
+            public static readonly string Duration = "Duration";
+            public static readonly string IsQuestionImage = "IsQuestionImage";
+            public static readonly string ImagePath = "ImagePath";
+            public static readonly string AnswerExplanationHasImage = "AnswerExplanationHasImage";
+            public static readonly string AnswerExplanation = "AnswerExplanation";
+            public static readonly string AnswerExplanationImagePath = "AnswerExplanationImagePath";
+            public static readonly string Enabled = "Enabled";
+            public static readonly string PackageID = "PackageID";
         }
     }
 }

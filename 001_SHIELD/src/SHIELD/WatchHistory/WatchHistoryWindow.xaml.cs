@@ -16,7 +16,6 @@ using Microsoft.Win32;
 using SHIELD;
 using SHIELD.Helpers;
 using SMP_WINDOWS;
-using Font = iText.Layout.Font;
 using Image = System.Windows.Controls.Image;
 using TextAlignment = System.Windows.TextAlignment;
 

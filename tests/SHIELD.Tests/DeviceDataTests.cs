@@ -1,0 +1,66 @@
+using System.Linq;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace SHIELD.Tests
+{
+    [Collection("Database")]
+    public class DeviceDataTests
+    {
+        [Fact]
+        public void NewDatabaseHoldsEveryTableAndTheDeviceDefaults()
+        {
+            var metadata = Database.Helper.getMetaData();
+
+            using (var connection = new SqliteConnection("Data Source=" + Database.FilePath + ";Pooling=False"))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = "SELECT count(*) FROM sqlite_master WHERE type = 'table'";
+                Assert.Equal(22L, command.ExecuteScalar());
+            }
+            Assert.True(metadata.IsDeviceEnabled);
+            Assert.False(metadata.HDMI_VGA_Enabled);
+            Assert.Equal(27, metadata.Max_Screen_Size);
+            Assert.Equal(-1, metadata.ServerMacAddressUpdateStatus);
+        }
+
+        [Fact]
+        public void ProfilePasswordAndServerSettings()
+        {
+            var db = Database.Helper;
+            Assert.Null(db.getStudentProfile());
+            Assert.Equal("", db.getStudentLoginID());
+            Assert.Null(db.getServerSettings());
+
+            Database.Execute("INSERT INTO PROFILE_TABLE (LoginID, Name, Password) VALUES ('stu01', 'Asha', 'first')");
+            Database.Execute("INSERT INTO SERVER_SETTINGS_TABLE (IP, Port) VALUES ('localhost', '5000')");
+            var profile = db.getStudentProfile();
+            profile.setPassword("second");
+            db.changeStudentPassword(profile);
+
+            Assert.Equal("Asha", db.getStudentProfile().getName());
+            Assert.Equal("stu01", db.getStudentLoginID());
+            Assert.Equal("second", db.getStudentLoginPassword());
+            Assert.Equal("localhost:5000", db.getServerSettings().getIP() + ":" + db.getServerSettings().getPort());
+        }
+
+        [Fact]
+        public void LiveStreamsOfOnePackage()
+        {
+            var db = Database.Helper;
+            Database.Execute("INSERT INTO TBL_LIVE_STREAM (liveId, subject, date, timeFrom, timeTo, sourceProvider, liveUrl, pId) VALUES " +
+                "('101', 'Optics', '1700000000000', '10:00', '11:00', '2', 'https://vimeo.com/1', 7), ('102', 'Waves', NULL, '12:00', '13:00', '1', 'https://youtube.com/x', 7), ('201', 'Cells', NULL, '', '', '3', '', 8)");
+
+            var streams = db.getLiveStreamDetailsForPackage("7").OrderBy(s => s.liveId).ToList();
+            Assert.Equal(new[] { 101, 102 }, streams.Select(s => s.liveId));
+            Assert.Equal(1700000000000, streams[0].date);
+            Assert.Null(streams[1].date);
+            Assert.Equal(2, streams[0].sourceProvider);
+
+            db.deleteLiveStreamForPackage("7");
+            Assert.Empty(db.getLiveStreamDetailsForPackage("7"));
+            Assert.Single(db.getLiveStreamDetailsForPackage("8"));
+        }
+    }
+}
