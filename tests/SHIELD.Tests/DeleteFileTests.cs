@@ -9,19 +9,6 @@ namespace SHIELD.Tests
     public class DeleteFileTests
     {
         /// <summary>
-        /// The DeleteFile.exe built beside these tests, in the same configuration.
-        /// </summary>
-        private static string DeleteFileExe()
-        {
-            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string configuration = output.Parent.Name;
-            var root = output;
-            while (!Directory.Exists(Path.Combine(root.FullName, "002_DeleteFile")))
-                root = root.Parent;
-            return Path.Combine(root.FullName, "002_DeleteFile", "bin", configuration, "net48", "DeleteFile.exe");
-        }
-
-        /// <summary>
         /// Runs DeleteFile as the README starts it, with local app data at localAppData and a
         /// stand-in appName.exe on PATH that writes the returned mark file.
         /// </summary>
@@ -34,7 +21,7 @@ namespace SHIELD.Tests
             File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
             var start = new ProcessStartInfo("mono") { UseShellExecute = false };
-            start.ArgumentList.Add(DeleteFileExe());
+            start.ArgumentList.Add(TestEnvironment.RepoPath("002_DeleteFile", "bin", TestEnvironment.Configuration, "net48", "DeleteFile.exe"));
             start.ArgumentList.Add(appName);
             start.Environment["MONO_IOMAP"] = "all";
             start.Environment["XDG_DATA_HOME"] = localAppData;

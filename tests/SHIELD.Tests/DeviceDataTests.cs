@@ -29,6 +29,7 @@ namespace SHIELD.Tests
         public void ProfilePasswordAndServerSettings()
         {
             var db = Database.Helper;
+            Database.Execute("DELETE FROM PROFILE_TABLE; DELETE FROM SERVER_SETTINGS_TABLE");
             Assert.Null(db.getStudentProfile());
             Assert.Equal("", db.getStudentLoginID());
             Assert.Null(db.getServerSettings());

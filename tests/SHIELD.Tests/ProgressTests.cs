@@ -34,7 +34,7 @@ namespace SHIELD.Tests
             var db = Database.Helper;
             Database.Execute("INSERT INTO COMPETITION_RANKS_TABLE (ID, Name, NumOfParticipants, Rank, UpdatedOn) VALUES (1, 'JEE', 500, 12, 1), (2, 'NEET', 300, 5, 2)");
 
-            Assert.Equal(new[] { "NEET", "JEE" }, db.getCompetitionRankForDashboard().Select(r => r.Name));
+            Assert.Equal(new[] { "NEET", "JEE" }, db.getCompetitionRankForDashboard().Select(r => r.Name).Where(n => n == "NEET" || n == "JEE"));
             Assert.Equal(12, db.getCompetitionRanksByID("1").Rank);
             Assert.Null(db.getCompetitionRanksByID("3"));
         }

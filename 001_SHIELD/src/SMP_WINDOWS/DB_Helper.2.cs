@@ -1047,6 +1047,45 @@ namespace SMP_WINDOWS
         {
             return changeRows("DELETE FROM " + sTBL_LIVE_STREAM + " WHERE pId = @p0", packageId);
         }
+
+        /// <summary>
+        /// Sets one column, named by TBL_METADATA.COLUMN_NAMES, of the metadata row.
+        /// </summary>
+        public bool updateMetaData(string column, object value)
+        {
+            return changeRows("UPDATE " + sTBL_METADATA + " SET " + column + " = @p0", value);
+        }
+
+        public bool addScreenCaptureApp(int id, string appName)
+        {
+            return changeRows("INSERT INTO " + sTBL_SCREEN_CAPTURE_APPS + " (Id, AppName) VALUES (@p0, @p1)", id, appName);
+        }
+
+        /// <summary>
+        /// Replaces every stored live session. A session is stored for the package imported with
+        /// its activation code; one whose code no package has is left out.
+        /// </summary>
+        public void saveLiveStreams(List<LiveStreamDetails> streams)
+        {
+            changeRows("DELETE FROM " + sTBL_LIVE_STREAM);
+            foreach (var stream in streams)
+            {
+                changeRows("INSERT INTO " + sTBL_LIVE_STREAM + " (liveId, subject, description, date, timeFrom, timeTo, sourceProvider, liveUrl, status, playerUrl, pId) " +
+                    "SELECT @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, PackageID FROM " + TOKENS_TABLE_NAME + " WHERE ActivationCode = @p0 AND PackageID IS NOT NULL LIMIT 1",
+                    stream.activationCode, stream.liveId, stream.subject, stream.description, stream.date, stream.timeFrom, stream.timeTo, stream.sourceProvider, stream.liveUrl, stream.status ?? 0, stream.playerUrl);
+            }
+        }
+
+        public bool markTestScoreSubmitted(int scoreId)
+        {
+            return changeRows("UPDATE " + sTESTS_SCORES_TABLE + " SET IsSubmittedToServer = 1 WHERE ID = @p0", scoreId);
+        }
+
+        public bool saveCompetitionRank(COMPETITION_RANKS_TABLE rank)
+        {
+            return changeRows("INSERT OR REPLACE INTO " + sCOMPETITION_RANKS_TABLE + " (ID, Name, NumOfParticipants, Rank, UpdatedOn) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                rank.ID, rank.Name, rank.NumOfParticipants, rank.Rank, rank.UpdatedOn);
+        }
     }
 
 }

@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Net.NetworkInformation;
+using System.Text.Json;
+using System.Windows;
 
 namespace SMP_WINDOWS
 {
@@ -18,7 +23,31 @@ namespace SMP_WINDOWS
             MarkedForReview = 3
         }
 
+        /// <summary>
+        /// The server's method names: a call is http://IP:port/Service.asmx/&lt;method&gt;?query.
+        /// </summary>
+        public static class WebServiceMethods
+        {
+            public const string GET_SERVER_DATETIME = "GetServerDateTime";
+            public const string changeStudentPassword = "ChangeStudentPassword";
+            public const string UPDATE_MAC_ADDRESS = "UpdateMacAddress";
+            public const string GET_STREAM_AND_DOWNLOAD_FLAGS = "GetStreamAndDownloadFlags";
+            public const string GET_PLAYER_PARAMETERS = "GetPlayerParameters";
+            public const string GET_LIVE_STREAM_DETAILS = "GetLiveStreamDetails";
+            public const string GET_SCREEN_CAPTURE_APPS = "GetScreenCaptureApps";
+            public const string CHECK_DEVICE_LICENSE_STATUS = "CheckStudentDeviceLicenseStatus";
+            public const string UPLOAD_TEST_SCORE = "UploadTestScore";
+            public const string GET_COMPETITION_RANKS = "GetCompetitionRanks";
+        }
+
+        /// <summary>
+        /// False once the server has refused this device's licence; the start loads it from
+        /// TBL_METADATA.
+        /// </summary>
+        public static bool IsDeviceEnabled_gbl;
+
         private static readonly object logLock = new object();
+        private static readonly HttpClient httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
         /// <summary>
         /// Appends one line to IXVORO\log.txt under local app data. It never throws, since every
@@ -78,6 +107,60 @@ namespace SMP_WINDOWS
         {
             long.TryParse(millis, out long value);
             return DateTimeOffset.FromUnixTimeMilliseconds(value).LocalDateTime;
+        }
+
+        /// <summary>
+        /// GETs the url and flattens the JSON object it answers: text as it is, any other value as
+        /// its JSON (true, 12, [..]). Null when the call or the parsing fails.
+        /// </summary>
+        public static Dictionary<string, string> callWebService(string url)
+        {
+            try
+            {
+                using (JsonDocument answer = JsonDocument.Parse(httpClient.GetStringAsync(url).GetAwaiter().GetResult()))
+                {
+                    return answer.RootElement.EnumerateObject().ToDictionary(p => p.Name,
+                        p => p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText());
+                }
+            }
+            catch (Exception ex)
+            {
+                LogFile(ex.Message, ex.ToString(), url);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A BackgroundWorker handler: e.Argument is the url, e.Result the answer or null.
+        /// </summary>
+        public void callWebService(object sender, DoWorkEventArgs e)
+        {
+            e.Result = callWebService(Convert.ToString(e.Argument));
+        }
+
+        /// <summary>
+        /// Whether a network is up; when it is not and showMessage is set, the user is told.
+        /// </summary>
+        public static bool CheckNetworkConnectivity(bool showMessage)
+        {
+            bool isConnected = NetworkInterface.GetIsNetworkAvailable();
+            if (!isConnected && showMessage)
+            {
+                MessageBox.Show("No internet connection found.\nPlease connect to the internet and try again.", "No internet", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+            return isConnected;
+        }
+
+        /// <summary>
+        /// Ends the process at once, after telling the user when showMessage is set.
+        /// </summary>
+        public static void ExitApp(bool showMessage)
+        {
+            if (showMessage)
+            {
+                MessageBox.Show("This device is not enabled to play the contents.\nPlease contact the support team.", "Device disabled", MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
+            Environment.Exit(0);
         }
     }
 }

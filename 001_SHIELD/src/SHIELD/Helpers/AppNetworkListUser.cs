@@ -47,7 +47,7 @@ namespace SHIELD.Helpers
                         s.fnDownloadData(false);
                     }));
                 }
-                if ((newConnectivity & NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
+                else if ((newConnectivity & NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
                 {
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => 
                     {
