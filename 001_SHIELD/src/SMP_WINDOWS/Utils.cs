@@ -5,8 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Windows;
+using Microsoft.Win32;
 
 namespace SMP_WINDOWS
 {
@@ -161,6 +163,87 @@ namespace SMP_WINDOWS
                 MessageBox.Show("This device is not enabled to play the contents.\nPlease contact the support team.", "Device disabled", MessageBoxButton.OK, MessageBoxImage.Stop);
             }
             Environment.Exit(0);
+        }
+
+        private const uint WDA_MONITOR = 0x1;
+        private const uint WDA_EXCLUDEFROMCAPTURE = 0x11;
+
+        [DllImport("user32.dll")]
+        private static extern bool SetWindowDisplayAffinity(IntPtr hWnd, uint dwAffinity);
+
+        [DllImport("dwmapi.dll")]
+        private static extern int DwmIsCompositionEnabled(out bool enabled);
+
+        [DllImport("dwmapi.dll")]
+        private static extern int DwmEnableComposition(uint uCompositionAction);
+
+        /// <summary>
+        /// Leaves the window out of screen captures (shown black where Windows predates that).
+        /// </summary>
+        public static bool PreventScreenCapture(IntPtr hwnd, bool prevent)
+        {
+            if (!prevent)
+                return SetWindowDisplayAffinity(hwnd, 0);
+            return SetWindowDisplayAffinity(hwnd, WDA_EXCLUDEFROMCAPTURE) || SetWindowDisplayAffinity(hwnd, WDA_MONITOR);
+        }
+
+        /// <summary>
+        /// Whether desktop composition (Aero), which the capture protection needs, is on.
+        /// </summary>
+        public static bool checkAeroEnabled()
+        {
+            try
+            {
+                return DwmIsCompositionEnabled(out bool enabled) == 0 && enabled;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public static void DisableAero(bool disable)
+        {
+            DwmEnableComposition(disable ? 0u : 1u);
+        }
+
+        /// <summary>
+        /// This machine's public address from the PublicIpProviderUrl setting, or null.
+        /// </summary>
+        public static string getPublicIP()
+        {
+            try
+            {
+                using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(3) })
+                {
+                    return client.GetStringAsync(System.Configuration.ConfigurationManager.AppSettings.Get("PublicIpProviderUrl")).GetAwaiter().GetResult().Trim();
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Registers the extension a decrypted file is given as a copy of .mp4, so that the media
+        /// player opens it.
+        /// </summary>
+        public static void ReadAndCreateExtension(string extension)
+        {
+            using (RegistryKey source = Registry.ClassesRoot.OpenSubKey(".mp4"))
+            using (RegistryKey target = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + extension))
+            {
+                foreach (string name in source?.GetValueNames() ?? new string[0])
+                {
+                    target.SetValue(name, source.GetValue(name));
+                }
+            }
+        }
+
+        public static void DeleteExtension(string extension)
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + extension, false);
         }
     }
 }

@@ -128,6 +128,7 @@ namespace SHIELD.Helpers
                 {
                     db.addScreenCaptureApp(app.Id, app.AppName);
                 }
+                CheckvideoForCapturingApps.clearApps();
                 db.updateMetaData(TBL_METADATA.COLUMN_NAMES.LastScreenCaptureAppsSyncedOn, Utils.Millis.ToString());
             });
         }

@@ -270,10 +270,12 @@ namespace SHIELD.ShieldMediaPlayer
 
         private async void MediaPlayer_OnMediaEnded(object sender, EventArgs e)
         {
-            // ChangeMedia runs before the Next click is raised.
+            // ChangeMedia runs before the Next click is raised, which the AutoPlayNextVideo setting
+            // allows.
             await MediaPlayer.ChangeMedia();
 
-            ButtonNextPlay.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+            if (AutoPlayNextVideo)
+                ButtonNextPlay.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
         }
 
         private async void ButtonPlayPause_OnClick(object sender, RoutedEventArgs e)

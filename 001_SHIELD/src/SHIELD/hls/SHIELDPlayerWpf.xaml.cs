@@ -13,7 +13,6 @@ using Action = System.Action;
 using Convert = System.Convert;
 using Keys = System.Windows.Forms.Keys;
 using System.IO;
-using Newtonsoft.Json;
 using System.Windows.Controls;
 using SMP_WINDOWS;
 using MessageBox = System.Windows.MessageBox;
