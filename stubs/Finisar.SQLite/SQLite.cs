@@ -14,7 +14,8 @@ namespace Finisar.SQLite
 
         /// <summary>
         /// Takes Finisar's keys: Data Source, Version (3), New (True makes a new, empty file) and
-        /// Compress (ignored). Without New=True the file must exist.
+        /// Compress (ignored). Without New=True the file must exist. Foreign keys are not enforced,
+        /// as in Finisar's SQLite.
         /// </summary>
         public SQLiteConnection(string connectionString)
         {
@@ -25,7 +26,8 @@ namespace Finisar.SQLite
             {
                 DataSource = dataSource,
                 Mode = createNew ? SqliteOpenMode.ReadWriteCreate : SqliteOpenMode.ReadWrite,
-                Pooling = false
+                Pooling = false,
+                ForeignKeys = false
             }.ToString());
         }
 

@@ -19,7 +19,7 @@ namespace SHIELD.Tests
         internal static long Execute(string sql, params object[] values)
         {
             DB_Helper.getInstance();
-            using (var connection = new SqliteConnection("Data Source=" + FilePath + ";Pooling=False"))
+            using (var connection = new SqliteConnection("Data Source=" + FilePath + ";Pooling=False;Foreign Keys=False"))
             {
                 connection.Open();
                 var command = connection.CreateCommand();

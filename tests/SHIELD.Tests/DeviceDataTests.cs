@@ -12,7 +12,7 @@ namespace SHIELD.Tests
         {
             var metadata = Database.Helper.getMetaData();
 
-            using (var connection = new SqliteConnection("Data Source=" + Database.FilePath + ";Pooling=False"))
+            using (var connection = new SqliteConnection("Data Source=" + Database.FilePath + ";Pooling=False;Foreign Keys=False"))
             {
                 connection.Open();
                 var command = connection.CreateCommand();

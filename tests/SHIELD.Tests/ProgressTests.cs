@@ -10,6 +10,7 @@ namespace SHIELD.Tests
         public void ScoresDrillDownFromCompetitionToSubtopic()
         {
             var db = Database.Helper;
+            Database.Execute("DELETE FROM COMPETITION_TABLE; DELETE FROM SUBJECTS_TABLE; DELETE FROM TOPICS_TABLE; DELETE FROM SUB_TOPICS_TABLE");
             Database.Execute("INSERT INTO COMPANY_TABLE (ID, Name) VALUES (1, 'Board')");
             Database.Execute("INSERT INTO COMPETITION_TABLE (ID, Name, CompanyID, AttemptedMarks, MarksGained) VALUES (10, 'JEE', 1, '40', '30'), (11, 'NEET', 1, '0', '0')");
             Database.Execute("INSERT INTO SUBJECTS_TABLE (ID, Name, CompetitionID, AttemptedMarks, MarksGained) VALUES (20, 'Physics', 10, '40', '30')");

@@ -2,7 +2,11 @@ using Finisar.SQLite;
 using SHIELD.Helpers;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
+using SHIELD.TestPaper;
 
 namespace SMP_WINDOWS
 {
@@ -818,6 +822,101 @@ namespace SMP_WINDOWS
         {
             return firstRow("SELECT Status, PausedState FROM " + sTESTS_TABLE + " WHERE Name = @p0 AND Path = @p1", reader =>
                 Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.PausedState]) != 0 ? 1 : Convert.ToInt32(reader[TESTS_TABLE.COLUMN_NAMES.Status]), 0, testName, fullPath);
+        }
+
+        /// <summary>
+        /// Adds or replaces the row of a test paper.
+        /// </summary>
+        public bool saveTest(TESTS_TABLE test)
+        {
+            return changeRows("INSERT OR REPLACE INTO " + sTESTS_TABLE + " (ID, Name, Path, Status, PausedState, RemainingTime, Score, TotalMarks, AttemptedCount) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+                test.ID, test.Name, test.Path, test.Status, test.PausedState, test.RemainingTime, test.Score, test.TotalMarks, test.AttemptedCount);
+        }
+
+        /// <summary>
+        /// Records the answer and status of one question of the attempt at its test.
+        /// </summary>
+        public bool saveQuestionAnswer(QUESTIONS_TABLE question)
+        {
+            return changeRows("UPDATE " + sQUESTIONS_TABLE + " SET UserAnswer = @p2, UserAnswerValue = @p3, Status = @p4 WHERE TestID = @p0 AND QuestionNumber = @p1",
+                question.TestID, question.QuestionNumber, question.UserAnswer, question.UserAnswerValue, question.Status);
+        }
+
+        /// <summary>
+        /// Reads the hierarchy files that lie beside the test papers (CompanyInfo.xml,
+        /// CompetitionInfo.xml, Subjects.xml, Topics.xml, Subtopics.xml, Hierarchies.xml) into the
+        /// hierarchy tables. A missing file is skipped; rows already stored keep their marks.
+        /// </summary>
+        public void loadTestHierarchy(string folder)
+        {
+            foreach (var company in readXml<CompanyInfo>(folder, "CompanyInfo.xml")?.Company ?? new List<Company>())
+                changeRows("INSERT OR IGNORE INTO " + sCOMPANY_TABLE + " (ID, Name) VALUES (@p0, @p1)", company.Id, company.Name);
+            foreach (var competition in readXml<CompetitionInfo>(folder, "CompetitionInfo.xml")?.Competition ?? new List<Competition>())
+                changeRows("INSERT OR IGNORE INTO " + sCOMPETITION_TABLE + " (ID, Name, CompanyID) VALUES (@p0, @p1, @p2)", competition.Id, competition.Name, competition.Company_id);
+            foreach (var subject in readXml<Subjects>(folder, "Subjects.xml")?.Subject ?? new List<Subject>())
+                changeRows("INSERT OR IGNORE INTO " + sSUBJECTS_TABLE + " (ID, Name, CompetitionID) VALUES (@p0, @p1, @p2)", subject.Id, subject.Name, subject.Competition_id);
+            foreach (var topic in readXml<Topics>(folder, "Topics.xml")?.Topic ?? new List<Topic>())
+                changeRows("INSERT OR IGNORE INTO " + sTOPICS_TABLE + " (ID, Name, CompetitionID, SubjectID) VALUES (@p0, @p1, @p2, @p3)", topic.Id, topic.Name, topic.Competition_id, topic.Subject_id);
+            foreach (var subtopic in readXml<Subtopics>(folder, "Subtopics.xml")?.Subtopic ?? new List<Subtopic>())
+                changeRows("INSERT OR IGNORE INTO " + sSUB_TOPICS_TABLE + " (ID, Name, TopicID) VALUES (@p0, @p1, @p2)", subtopic.Id, subtopic.Name, subtopic.Topic_id);
+            foreach (var hierarchy in readXml<Hierarchies>(folder, "Hierarchies.xml")?.Hierarchy ?? new List<Hierarchy>())
+                changeRows("INSERT OR IGNORE INTO " + sHIERARCHY_TABLE + " (ID, QuestionID, CompanyID, CompetitionID, SubjectID, TopicID, SubTopicID) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                    hierarchy.Id, hierarchy.Question_id, hierarchy.Company_id, hierarchy.Competition_id, hierarchy.Subject_id, hierarchy.Topic_id, hierarchy.Sub_topic_id);
+        }
+
+        private static T readXml<T>(string folder, string fileName) where T : class
+        {
+            string path = Path.Combine(folder, fileName);
+            if (!File.Exists(path))
+                return null;
+            try
+            {
+                using (StreamReader reader = new StreamReader(path))
+                {
+                    return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), path);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Scores a submitted paper: a right answer gains the question's MaxMarks, a wrong one
+        /// loses its NegativeMarks and an unanswered one counts nothing. Each answered question's
+        /// MaxMarks (attempted) and result (gained) are added to its competition, subject, topic and
+        /// subtopic. The test's row gets the score and one more attempt, and a score row waits for
+        /// the sync to upload it. Returns the score.
+        /// </summary>
+        public float submitTest(TestPaperHelpers paper, string paperPath, string studentLoginID)
+        {
+            float score = 0;
+            foreach (Question question in paper.Questions.Question.Where(q => !string.IsNullOrEmpty(q.UserAnswer)))
+            {
+                float maxMarks = Convert.ToSingle(question.MaxMarks, CultureInfo.InvariantCulture);
+                float gained = string.Equals(question.UserAnswer.Trim(), question.Answer?.Trim(), StringComparison.OrdinalIgnoreCase)
+                    ? maxMarks : -Convert.ToSingle(question.NegativeMarks, CultureInfo.InvariantCulture);
+                score += gained;
+                string marks = " SET AttemptedMarks = AttemptedMarks + @p1, MarksGained = MarksGained + @p2 WHERE ID IN (SELECT {0} FROM " + sHIERARCHY_TABLE + " WHERE QuestionID = @p0);";
+                changeRows("UPDATE " + sCOMPETITION_TABLE + string.Format(marks, "CompetitionID") + "UPDATE " + sSUBJECTS_TABLE + string.Format(marks, "SubjectID") +
+                    "UPDATE " + sTOPICS_TABLE + string.Format(marks, "TopicID") + "UPDATE " + sSUB_TOPICS_TABLE + string.Format(marks, "SubTopicID"), question.Id, maxMarks, gained);
+            }
+            TESTS_TABLE previous = getTEST(paper.Id);
+            saveTest(new TESTS_TABLE
+            {
+                ID = Convert.ToInt32(paper.Id),
+                Name = Path.GetFileNameWithoutExtension(paperPath),
+                Path = paperPath,
+                Status = 3,
+                Score = score,
+                TotalMarks = Convert.ToInt32(paper.TotalMarks),
+                AttemptedCount = (previous?.AttemptedCount ?? 0) + 1
+            });
+            changeRows("INSERT INTO " + sTESTS_SCORES_TABLE + " (TestID, StudentLoginID, Score, TEST_MODE, TestTakenDateTime) VALUES (@p0, @p1, @p2, 1, @p3)",
+                paper.Id, studentLoginID, score, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            return score;
         }
     }
 }
