@@ -1,20 +1,5 @@
-using ActivityOverlay;
-using AutoClosingMessageBox;
-using Downloader;
-using EmbedIO;
-using FluentScheduler;
-using Microsoft.Web.WebView2.Core;
-using Newtonsoft.Json;
-using PdfiumViewer;
-using SegmentDownloader.Core;
-using SegmentDownloader.Core.Net;
-using SegmentDownloader.Core.Net.Exceptions;
-using SegmentDownloader.Core.Net.Protocol;
-using SegmentDownloader.Protocol;
 using SHIELD;
 using SHIELD.Helpers;
-using SHIELD.PlayerParams;
-using SHIELD_ScreenBroadcast;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -155,6 +140,13 @@ namespace SMP_WINDOWS
         private static int importCount = 0;
 
         public static bool isPopUpActive = false;
+
+        /// <summary>
+        /// The folder that holds the package being worked on.
+        /// </summary>
+        public string CurrentPackagePath { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
         #endregion other
 
         #region "Control event handlers"

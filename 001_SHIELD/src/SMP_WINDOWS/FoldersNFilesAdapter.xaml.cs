@@ -1854,7 +1854,7 @@ namespace SMP_WINDOWS
                         break;
                     case -2:
                         {
-                            string filePath = "\\" + currentPkgName + this.filePath.Replace(currentPkgPath, "");
+                            string filePath = this.filePath.Replace(currentPkgPath, "");
                             if (DB_Helper.getInstance().isMediaExists(filePath))
                             {
                                 MessageBoxResult res2 = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
@@ -2124,7 +2124,7 @@ namespace SMP_WINDOWS
                     case -2:
                         {
 
-                            string filePath = "\\" + currentPkgName + this.filePath.Replace(currentPkgPath, "");
+                            string filePath = this.filePath.Replace(currentPkgPath, "");
                             if (DB_Helper.getInstance().isMediaExists(filePath))
                             {
                                 MessageBoxResult res2 = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
