@@ -43,6 +43,8 @@ app.MapGet("/Service.asmx/{method}", (string method, HttpRequest request) =>
                 return Results.Json(Answer("apps", "screenCaptureApps"));
             case "GetCompetitionRanks":
                 return Results.Json(Answer("ranks", "competitionRanks"));
+            case "GetOnlinePackages":
+                return Results.Json(Answer("packages", "onlinePackages"));
             case "UploadTestScore":
                 if (data["uploadedScores"] == null)
                     data["uploadedScores"] = new JsonArray();

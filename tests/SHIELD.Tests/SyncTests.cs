@@ -39,6 +39,20 @@ namespace SHIELD.Tests
         }
 
         [Fact]
+        public void PasswordChangeNeedsTheCurrentPassword()
+        {
+            // As ChangePassword builds the call.
+            string call(string oldPassword, string newPassword) => "http://127.0.0.1:" + server.Port + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword +
+                "?StudentLoginId=stu01&oldpassword=" + java.net.URLEncoder.encode(oldPassword, "UTF-8") + "&newpassword=" + java.net.URLEncoder.encode(newPassword, "UTF-8");
+
+            Assert.Equal("success", Utils.callWebService(call("first", "n3w pass&word"))["status"]);
+            var refused = Utils.callWebService(call("first", "other"));
+            Assert.Equal("failure", refused["status"]);
+            Assert.False(string.IsNullOrEmpty(refused["message"]));
+            Assert.Equal("success", Utils.callWebService(call("n3w pass&word", "first"))["status"]);
+        }
+
+        [Fact]
         public async Task SyncStoresWhatTheServerAnswers()
         {
             var db = Database.Helper;

@@ -1,6 +1,5 @@
 using SHIELD;
 using SHIELD.Helpers;
-using SMP_WINDOWS.OnlineTest;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

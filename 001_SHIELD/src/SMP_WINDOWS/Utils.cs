@@ -40,6 +40,7 @@ namespace SMP_WINDOWS
             public const string CHECK_DEVICE_LICENSE_STATUS = "CheckStudentDeviceLicenseStatus";
             public const string UPLOAD_TEST_SCORE = "UploadTestScore";
             public const string GET_COMPETITION_RANKS = "GetCompetitionRanks";
+            public const string GET_ONLINE_PACKAGES = "GetOnlinePackages";
         }
 
         /// <summary>
@@ -244,6 +245,29 @@ namespace SMP_WINDOWS
         public static void DeleteExtension(string extension)
         {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + extension, false);
+        }
+
+        /// <summary>
+        /// A BackgroundWorker handler: copies the folder e.Argument[0], with all it holds, to the
+        /// folder e.Argument[1].
+        /// </summary>
+        public static void CopyDirectory(object sender, DoWorkEventArgs e)
+        {
+            List<string> paths = (List<string>)e.Argument;
+            CopyTree(new DirectoryInfo(paths[0]), paths[1]);
+        }
+
+        private static void CopyTree(DirectoryInfo source, string destination)
+        {
+            Directory.CreateDirectory(destination);
+            foreach (FileInfo file in source.GetFiles())
+            {
+                file.CopyTo(Path.Combine(destination, file.Name), true);
+            }
+            foreach (DirectoryInfo folder in source.GetDirectories())
+            {
+                CopyTree(folder, Path.Combine(destination, folder.Name));
+            }
         }
     }
 }

@@ -21,7 +21,7 @@ namespace SHIELD.Helpers
         /// Calls a server method with the student's login id, this device's MAC address and the
         /// further query; null without server settings or an answer.
         /// </summary>
-        private static Dictionary<string, string> callServer(string method, string query = "")
+        internal static Dictionary<string, string> callServer(string method, string query = "")
         {
             ServerSettings settings = db.getServerSettings();
             if (settings == null)
@@ -30,7 +30,7 @@ namespace SHIELD.Helpers
                 + "?StudentLoginId=" + Uri.EscapeDataString(db.getStudentLoginID()) + "&MacAddress=" + Uri.EscapeDataString(Utils.GetMACAddress()) + query);
         }
 
-        private static bool succeeded(Dictionary<string, string> answer)
+        internal static bool succeeded(Dictionary<string, string> answer)
         {
             return answer != null && answer.TryGetValue("status", out string status) && status == "true";
         }
