@@ -1,5 +1,6 @@
 using System.Linq;
 using Microsoft.Data.Sqlite;
+using SHIELD.Helpers;
 using Xunit;
 
 namespace SHIELD.Tests
@@ -34,8 +35,9 @@ namespace SHIELD.Tests
             Assert.Equal("", db.getStudentLoginID());
             Assert.Null(db.getServerSettings());
 
-            Database.Execute("INSERT INTO PROFILE_TABLE (LoginID, Name, Password) VALUES ('stu01', 'Asha', 'first')");
-            Database.Execute("INSERT INTO SERVER_SETTINGS_TABLE (IP, Port) VALUES ('localhost', '5000')");
+            // As the first start's window stores them.
+            db.saveStudentProfile(new StudentProfile("stu01", "Asha", "first"));
+            db.saveServerSettings(new ServerSettings("localhost", "5000"));
             var profile = db.getStudentProfile();
             profile.setPassword("second");
             db.changeStudentPassword(profile);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using SHIELD.Helpers;
 using SMP_WINDOWS;
 using Xunit;
@@ -84,6 +85,41 @@ namespace SHIELD.Tests
             Assert.False(db.isMediaExists(@"\History\Intro.eub"));
             Assert.True(db.isMediaExists(@"\Geography\Intro.eub"));
             Assert.Equal("HIST-0001", db.getActivationCode("tok-history"));
+        }
+
+        [Fact]
+        public void AnImportIsReadBackAndAnUnImportKeepsItsFolderListed()
+        {
+            var db = Database.Helper;
+            const string contentFolder = @"D:\Content\Shield_Content(DND)";
+            db.addPackagePath(@"D:\Content");
+            int id = db.addPackage(new Package("Botany", contentFolder, Utils.Millis + "", true, "YetToBeDecided", "1700000000000", "1900000000000"), 5);
+            db.addToken("tok-botany", "a1b2", "BOT-0001", id);
+            db.InsertMediaItemBulkForPackage(new List<MediaRecord>
+            {
+                new MediaRecord { filePath = @"\Botany\Leaf.epd", title = "Leaf", thumbname = "", key = Utils.GetMACAddress(null), token = "tok-botany", enabled = true, PackageID = id }
+            });
+
+            Assert.Equal(id, db.getPackageID("Botany", contentFolder));
+            Assert.Equal("1900000000000", db.getPackageFromDB("Botany", contentFolder).ExpiryDate);
+            Assert.Equal(5, db.getPackageOpenLimit("Botany", contentFolder));
+            Assert.Equal("BOT-0001", db.GetPackageLicenseByPackageID("Botany", contentFolder));
+            Assert.Equal("a1b2", db.GetPackageSKAndToken("Botany", contentFolder)["SECURITY_KEY"]);
+            Assert.Equal("tok-botany", db.getMediaRecord(@"\Botany\Leaf.epd").token);
+
+            // Un-import, in the order the main window runs it.
+            string packageId = id.ToString();
+            db.deleteLiveStreamForPackage(packageId);
+            db.deleteMediaForPackage(packageId);
+            db.deleteTokenForPackage(packageId);
+            db.deletePackageByID(packageId);
+            db.deletePackageAndMedia("Botany", contentFolder);
+            db.addPackagePath(@"D:\Content");
+
+            Assert.Equal(0, db.getPackageID("Botany", contentFolder));
+            Assert.Null(db.getMediaRecord(@"\Botany\Leaf.epd"));
+            Assert.Null(db.getActivationCode("tok-botany"));
+            Assert.Single(db.getPackagePaths(), p => p == @"D:\Content");
         }
     }
 }

@@ -79,7 +79,7 @@ namespace SMP_WINDOWS
                                 mr.key = Utils.GetMACAddress(null);
                                 mr.token = token;
                                 mr.enabled = true;
-                                mr.PackageID = package.Id;
+                                mr.PackageID = DB_Helper.getInstance().getPackageID(package.package_name, CurrentPackagePath);
                                 mr.reviewCount = -1;
                                 DB_Helper.getInstance().addMediaItemToDB(mr);
                                 Utils.LogFile("Media record saved", mr.filePath, "");
@@ -125,7 +125,7 @@ namespace SMP_WINDOWS
                     mr.key = Utils.GetMACAddress(null);
                     mr.token = token;
                     mr.enabled = true;
-                    mr.PackageID = package.Id;
+                    mr.PackageID = DB_Helper.getInstance().getPackageID(package.package_name, CurrentPackagePath);
                     mr.reviewCount = -1;
                     DB_Helper.getInstance().addMediaItemToDB(mr);
                     Utils.LogFile("Media record saved", mr.filePath, "");

@@ -10,37 +10,360 @@ using eaft.decrypter;
 using System.IO;
 using System.IO.Compression;
 using System.Configuration;
-using SMP_WINDOWS.Helpers;
-using SMP_WINDOWS.Helpers.SecurePlayerCommunication;
 using SHIELD.Helpers;
-using ProductKeyBox;
 using System.ComponentModel;
 using ActivityOverlay;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
-using ZoomMeetingClient;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using NHotkey.Wpf;
-using NHotkey;
-using Microsoft.Web.WebView2.Core;
-using System.Web;
-using Num = System.Double;
-using SHIELD.Helpers.Inspector;
-using SHIELD.Webservice;
-using SecurePlayerCommunication;
-using SHIELD_Classes;
-using SMP_WINDOWS.Helpers.SyncDataServices;
 using static SHIELD.ActivationWindow;
-using System.Net.Sockets;
-using System.Net.NetworkInformation;
-using Microsoft.Web.WebView2.Wpf;
+using Activity = ActivityOverlay.Activity;
 
 namespace SMP_WINDOWS
 {
     public partial class Adapter : Window, INotifyPropertyChanged
     {
+        private string mediaPath;
+        private string mediaPathNew;
+        private PopUp popup;
+        private bool enableCloseWindow = true;
+        private ConvertAndAdd convertAndAdd;
+        private int readingProgress;
+        private int testScore;
+
+        /// <summary>
+        /// The package being worked on.
+        /// </summary>
+        public string CurrentPackageName { get; set; }
+
+        /// <summary>
+        /// The values of the Reading and Score tiles.
+        /// </summary>
+        public int ReadingProgress
+        {
+            get { return readingProgress; }
+            set { readingProgress = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ReadingProgress))); }
+        }
+
+        public int TestScore
+        {
+            get { return testScore; }
+            set { testScore = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TestScore))); }
+        }
+
+        public Adapter()
+        {
+            InitializeComponent();
+            DataContext = this;
+            mediaPath = ConfigurationManager.AppSettings.Get("MediaPath");
+            mediaPathNew = ConfigurationManager.AppSettings.Get("MediaPathNew");
+            fnRefresh();
+        }
+
+        private void fnRefresh()
+        {
+            PopulatePackages();
+            ReadingProgress = DB_Helper.getInstance().getReadingProgressForDashboard();
+            TestScore = DB_Helper.getInstance().getTestScoreForDashboard();
+        }
+
+        /// <summary>
+        /// Lists the packages of the stored package folders. In a folder, Shield_Content(DND)
+        /// (MediaPathNew), directly or in the Android layout (MediaPath), holds a folder per
+        /// package, with its thumbnail.png. Imported packages show their licence period.
+        /// </summary>
+        private void PopulatePackages()
+        {
+            List<DrivesClass> imported = new List<DrivesClass>();
+            List<DrivesClass> notImported = new List<DrivesClass>();
+            DB_Helper db = DB_Helper.getInstance();
+            foreach (string folder in db.getPackagePaths())
+            {
+                foreach (string contentFolder in new[] { Path.Combine(folder, mediaPathNew), Path.Combine(folder, mediaPath, mediaPathNew) }.Where(Directory.Exists))
+                {
+                    foreach (DirectoryInfo package in new DirectoryInfo(contentFolder).GetDirectories().Where(d => !d.Name.StartsWith(".")))
+                    {
+                        string thumbnail = Path.Combine(package.FullName, "thumbnail.png");
+                        DrivesClass tile = new DrivesClass { name = package.Name, path = contentFolder, ShortPath = package.FullName, thumbnailPath = File.Exists(thumbnail) ? thumbnail : "/Images/folder.png" };
+                        Package record = db.getPackageFromDB(package.Name, contentFolder);
+                        tile.hasIt = record != null;
+                        if (record != null && long.TryParse(record.ExpiryDate, out _))
+                        {
+                            DateTime expiry = Utils.getDateTimeFromMills(record.ExpiryDate).Date;
+                            int daysLeft = (expiry - DateTime.Today).Days;
+                            tile.IsPackageExpired = daysLeft <= 0;
+                            tile.validity = (tile.IsPackageExpired ? "Expired on " : "Valid till ") + expiry.ToString("dd-MMM-yyyy");
+                            tile.validityVisibility = true;
+                            tile.Expiresin = "Expires in " + daysLeft + " day(s)";
+                            tile.Expiresinvalidity = !tile.IsPackageExpired && daysLeft <= 15;
+                        }
+                        (tile.hasIt ? imported : notImported).Add(tile);
+                    }
+                }
+            }
+            icImportedPackages.ItemsSource = imported;
+            icNotImportedPackages.ItemsSource = notImported;
+        }
+
+        /// <summary>
+        /// Opens an imported package in the package browser; an expired one asks for a new
+        /// licence instead.
+        /// </summary>
+        private void btnOpenPackage_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
+                if (isPopUpActive)
+                    return;
+                CurrentPackageName = ((Button)sender).Tag.ToString();
+                CurrentPackagePath = FilePathClass.GetFilePath((Button)sender);
+                if (((DrivesClass)((Button)sender).DataContext).IsPackageExpired)
+                {
+                    btnRenewLicense_Click(sender, null);
+                    return;
+                }
+                isPopUpActive = true;
+                FoldersNFilesAdapter browser = new FoldersNFilesAdapter(Path.Combine(CurrentPackagePath, CurrentPackageName), CurrentPackagePath, CurrentPackageName);
+                browser.Closed += (a, b) =>
+                {
+                    Show();
+                    fnRefresh();
+                };
+                Hide();
+                browser.Show();
+            }
+            catch (Exception ex)
+            {
+                isPopUpActive = false;
+                Show();
+                Utils.LogFile(ex.Message, ex.ToString(), "btnOpenPackage_Click");
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void btnImportPackage_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (!Utils.IsDeviceEnabled_gbl) Utils.ExitApp(true);
+                ImportPackage(((Button)sender).Tag.ToString(), FilePathClass.GetFilePath((Button)sender));
+            }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), "btnImportPackage_Click");
+                MessageBox.Show("Error occurred, please contact support team", "Error!", MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
+        }
+
+        /// <summary>
+        /// Imports a package with the activation key the student enters. The server checks the
+        /// key with the package's token (token.txt in its folder), the login and this device, as
+        /// for a renewal; only on its yes are the package, its token and security key and all its
+        /// files stored.
+        /// </summary>
+        private void ImportPackage(string packageName, string packagePath)
+        {
+            string tokenFile = Path.Combine(packagePath, packageName, "token.txt");
+            if (!File.Exists(tokenFile))
+            {
+                MessageBox.Show("This folder is not a valid package: its token file is missing.", "Import package", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            string token = File.ReadAllText(tokenFile).Trim();
+            DB_Helper db = DB_Helper.getInstance();
+            ServerSettings settings = db.getServerSettings();
+            if (settings == null)
+            {
+                MessageBox.Show("Please verify server settings and try again. For more information, \nplease contact support team.", "Invalid Server Settings", MessageBoxButton.OK, MessageBoxImage.Stop);
+                return;
+            }
+            string loginID = db.getStudentLoginID();
+            string password = db.getStudentLoginPassword();
+            ProductKeyBox.ProductKeyBox textInputBox = new ProductKeyBox.ProductKeyBox(4, null, "");
+            while (textInputBox.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                string activationCode = string.Join("-", textInputBox.KeyParts);
+                Dictionary<string, string> answer = Utils.callWebService("http://" + settings.getIP() + ":" + settings.getPort() + "/Service.asmx/"
+                    + "CheckTokenAndActivationCode?MacAddress=" + java.net.URLEncoder.encode(Utils.GetMACAddress(null), "UTF-8") + "&Token=" + java.net.URLEncoder.encode(token, "UTF-8")
+                    + "&BuildNumber=" + java.net.URLEncoder.encode("Windows", "UTF-8") + "&ModelNumber=" + java.net.URLEncoder.encode("Windows-Build", "UTF-8")
+                    + "&studentLoginId=" + java.net.URLEncoder.encode(loginID, "UTF-8") + "&pwd=" + java.net.URLEncoder.encode(password, "UTF-8")
+                    + "&ActivationCode=" + java.net.URLEncoder.encode(activationCode, "UTF-8"));
+                if (answer == null || answer.Count == 0)
+                {
+                    textInputBox.ErrorMessage = "Some error occurred!, please try again or \n contact support team.";
+                    continue;
+                }
+                if (!answer.TryGetValue("status", out string status) || status != "true")
+                {
+                    textInputBox.ErrorMessage = answer.TryGetValue("message", out string message) ? message : "This license key can't be used.";
+                    continue;
+                }
+                string startDate = answer["startDate"];
+                string endDate = answer["endDate"];
+                DateTime today = DateTime.UtcNow.Date;
+                if ((startDate != "" && TimeZoneInfo.ConvertTimeToUtc(Utils.getDateTimeFromMills(startDate), TimeZoneInfo.Local).Date > today)
+                    || (endDate != "" && today >= TimeZoneInfo.ConvertTimeToUtc(Utils.getDateTimeFromMills(endDate), TimeZoneInfo.Local).Date))
+                {
+                    textInputBox.ErrorMessage = "This package is not accessible today.\nPlease activate package with valid license key or contact support team.";
+                    continue;
+                }
+                convertAndAdd = new ConvertAndAdd(packagePath, loginID, password, settings.getIP(), settings.getPort(), "Windows", "Windows-Build");
+                convertAndAdd.writePackageConfiguration(packagePath, "StartDate:" + startDate + "-ExpiryDate:" + endDate, answer["securityKey"]);
+                convertAndAdd.writeLicense(packagePath, activationCode);
+                int packageId = db.addPackage(new Package(packageName, packagePath, Utils.Millis + "", true, "YetToBeDecided", startDate, endDate), Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "OpenLimit")));
+                db.addToken(token, answer["securityKey"], activationCode, packageId);
+                db.InsertMediaItemBulkForPackage(PackageMedia(Path.Combine(packagePath, packageName), packagePath, token, packageId)
+                    .Concat(PackageMedia(Path.Combine(packagePath, ".tests"), packagePath, token, packageId)).ToList());
+                MessageBox.Show("Package is imported, \n you can browse through the package contents now.", "Import successful!", MessageBoxButton.OK, MessageBoxImage.Information);
+                fnRefresh();
+                return;
+            }
+        }
+
+        /// <summary>
+        /// A media record, bound to this device, for each package file under the folder: files and
+        /// .eub video folders with a package extension, by their path in the package folder.
+        /// </summary>
+        private static IEnumerable<SHIELD.Helpers.MediaRecord> PackageMedia(string folder, string packagePath, string token, int packageId)
+        {
+            string[] extensions = { FileTypesExtension.pdf, FileTypesExtension.mp4, FileTypesExtension.swf, FileTypesExtension.epub, FileTypesExtension.xml, FileTypesExtension.mp3 };
+            if (!Directory.Exists(folder))
+                return new List<SHIELD.Helpers.MediaRecord>();
+            string macAddress = Utils.GetMACAddress(null);
+            return Directory.EnumerateFileSystemEntries(folder, "*", SearchOption.AllDirectories)
+                .Where(path => extensions.Contains(Path.GetExtension(path)))
+                .Select(path => new SHIELD.Helpers.MediaRecord
+                {
+                    filePath = path.Replace(packagePath, ""),
+                    title = Path.GetFileNameWithoutExtension(path),
+                    thumbname = "",
+                    key = macAddress,
+                    token = token,
+                    enabled = true,
+                    PackageID = packageId
+                }).ToList();
+        }
+
+        /// <summary>
+        /// Adds the package folders on every drive: Shield_Content(DND) at its root, in its Android
+        /// layout, or in the numbered media folders a copy to an internal drive makes. A package in
+        /// a removable drive's Android folder may be copied to an internal drive first.
+        /// </summary>
+        private void miAutoDetectPackages_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (DetectPackages(true))
+                    DetectPackages(false);
+                fnRefresh();
+            }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), "miAutoDetectPackages_Click");
+            }
+        }
+
+        /// <summary>
+        /// Returns whether a package was copied to an internal drive.
+        /// </summary>
+        private bool DetectPackages(bool offerCopy)
+        {
+            bool copied = false;
+            string mediaPathParent = ConfigurationManager.AppSettings.Get("MediaPathParent");
+            DB_Helper db = DB_Helper.getInstance();
+            foreach (DriveInfo drive in DriveInfo.GetDrives().Where(d => d.IsReady))
+            {
+                string root = drive.RootDirectory.FullName;
+                if (Directory.Exists(Path.Combine(root, mediaPathNew)) || Directory.Exists(Path.Combine(root, mediaPath, mediaPathNew)))
+                    db.addPackagePath(root);
+                if (offerCopy && drive.DriveType == DriveType.Removable && Directory.Exists(Path.Combine(root, mediaPath, mediaPathNew))
+                    && MessageBox.Show("A package was found on the removable drive " + root + ".\nDo you want to copy it to an internal drive?", "Auto Detect Packages", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                {
+                    new DrivesWindow(root) { Owner = this }.ShowDialog();
+                    copied = true;
+                }
+                string mediaFolders = Path.Combine(root, mediaPathParent);
+                if (Directory.Exists(mediaFolders))
+                {
+                    foreach (string folder in Directory.GetDirectories(mediaFolders, "media*").Where(f => Path.GetFileName(f) != Path.GetFileName(mediaPath) && Directory.Exists(Path.Combine(f, mediaPathNew))))
+                        db.addPackagePath(folder);
+                }
+            }
+            return copied;
+        }
+
+        private void miChangePassword_Click(object sender, RoutedEventArgs e)
+        {
+            new ChangePassword { Owner = this }.ShowDialog();
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            if (!enableCloseWindow)
+                e.Cancel = true;
+        }
+
+        /// <summary>
+        /// Copies an upgrade into its package: the _upgrade folder holds the package's folder with
+        /// the new and changed files. New media files join the library with the package's token.
+        /// </summary>
+        private void startUpgradingPackage(object sender, DoWorkEventArgs e)
+        {
+            Dictionary<string, string> details = (Dictionary<string, string>)e.Argument;
+            string source = Path.Combine(details["upgradePkgPath"], details["pkgName"]);
+            string target = Path.Combine(details["pkgPath"], details["pkgName"]);
+            List<UpgradeFile> files = (Directory.Exists(source) ? Directory.GetFiles(source, "*", SearchOption.AllDirectories) : new string[0])
+                .Select(f => new UpgradeFile { FullName = f, Category = File.Exists(target + f.Substring(source.Length)) ? "Changed" : "New" }).ToList();
+            if (files.Sum(f => new FileInfo(f.FullName).Length) > new DriveInfo(Path.GetPathRoot(Path.GetFullPath(target))).AvailableFreeSpace)
+            {
+                e.Result = new Result { resultCode = Constant.DIR_SIZE_EXCEEDED, Caption = "Upgrade failed!", Message = "There is not enough free space on the package's drive for this upgrade." };
+                return;
+            }
+            DB_Helper db = DB_Helper.getInstance();
+            foreach (UpgradeFile file in files)
+            {
+                try
+                {
+                    string destination = target + file.FullName.Substring(source.Length);
+                    Directory.CreateDirectory(Path.GetDirectoryName(destination));
+                    File.Copy(file.FullName, destination, true);
+                    file.UpgradeStatus = true;
+                }
+                catch (Exception ex)
+                {
+                    Utils.LogFile(ex.Message, ex.ToString(), file.FullName);
+                }
+            }
+            db.InsertMediaItemBulkForPackage(PackageMedia(target, details["pkgPath"], details["TOKEN"], db.getPackageID(details["pkgName"], details["pkgPath"]))
+                .Where(m => !db.isMediaExists(m.filePath)).ToList());
+            int failed = files.Count(f => !f.UpgradeStatus);
+            e.Result = new Result
+            {
+                resultCode = failed == 0 ? Constant.UPGRADE_TRUE : Constant.UPGRADE_FALSE,
+                Caption = failed == 0 ? "Upgrade successful!" : "Upgrade incomplete!",
+                Message = (files.Count - failed) + " file(s) upgraded" + (failed == 0 ? "." : ", " + failed + " file(s) could not be copied."),
+                resultObject = files
+            };
+        }
+
+        private void doneUpgradingPackage(object sender, RunWorkerCompletedEventArgs e)
+        {
+            popup?.Close();
+            popup = null;
+            enableCloseWindow = true;
+            isPopUpActive = false;
+            Result result = e.Error == null ? (Result)e.Result : new Result { resultCode = Constant.UPGRADE_FALSE, Caption = "Upgrade failed!", Message = e.Error.Message };
+            MessageBox.Show(result.Message, result.Caption, MessageBoxButton.OK, result.resultCode == Constant.UPGRADE_TRUE ? MessageBoxImage.Information : MessageBoxImage.Warning);
+            fnRefresh();
+        }
+
+        private bool fnCheckRecodersAndMonitors()
+        {
+            return FoldersNFilesAdapter.fnCheckRecodersAndMonitors();
+        }
+
 
         private void btnBrowsePackageForImport_Click(object sender, RoutedEventArgs e)
         {
@@ -231,6 +554,17 @@ namespace SMP_WINDOWS
                     DB_Helper.getInstance().deleteTokenForPackage(Convert.ToString(pack_ID));
                     DB_Helper.getInstance().deletePackageByID(Convert.ToString(pack_ID));
                     DB_Helper.getInstance().deletePackageAndMedia(packageName, packagePath);
+                    if (optionSelected == "Delete")
+                    {
+                        try
+                        {
+                            Directory.Delete(Path.Combine(packagePath, packageName), true);
+                        }
+                        catch (Exception ex)
+                        {
+                            Utils.LogFile(ex.Message, ex.ToString(), "Package contents not deleted");
+                        }
+                    }
 
                     fnRefresh();
                 }
@@ -645,9 +979,11 @@ namespace SMP_WINDOWS
             if (!Utils.CheckNetworkConnectivity(true))
             {
                 Utils.LogFile("Non network found!", "No network found while trying to update online package", "UpdateOnlinePackage");
+                popup.Close();
                 return;
 
             }
+            bool failed = false;
             await Task.Factory.StartNew(() =>
             {
                 
@@ -664,6 +1000,7 @@ namespace SMP_WINDOWS
                 catch (Exception ex)
                 {
                     
+                    failed = true;
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {                         
                         popup.Close();
@@ -680,6 +1017,7 @@ namespace SMP_WINDOWS
                 }
                 catch (Exception ex)
                 {
+                    failed = true;
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         popup.Close();
@@ -690,13 +1028,14 @@ namespace SMP_WINDOWS
                 }
                 try
                 {
-                    string videoPath = DB_Helper.getInstance().Get_media_by_packageName(package.package_name).First().token;
+                    string videoPath = DB_Helper.getInstance().GetPackageToken(package.package_name, CurrentPackagePath);
                     Utils.LogFile("Comparison started---------", "CompareDirectories", "");
                     CompareDirectories(packagePath + "\\" + "Shield_Content(DND)" + "\\" + package.package_name, tempPackagePath + "\\" + "Shield_Content(DND)" + "\\" + package.package_name, package, videoPath);
                     Utils.LogFile("Comparison ended---------", "CompareDirectories", "");
                 }
                 catch (Exception ex)
                 {
+                    failed = true;
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         popup.Close();
@@ -705,6 +1044,8 @@ namespace SMP_WINDOWS
                     }));
                 }
             }, cancelSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            if (failed)
+                return;
             popup.Close();
             popup = null;
             MessageBox.Show("Package update is completed successfully.", "Completed Successfully", MessageBoxButton.OK, MessageBoxImage.Information);

@@ -992,6 +992,23 @@ namespace SMP_WINDOWS
         }
 
         /// <summary>
+        /// Stores the student signed in on this device, in place of any earlier one.
+        /// </summary>
+        public bool saveStudentProfile(StudentProfile profile)
+        {
+            return changeRows("DELETE FROM " + PROFILE_TABLE_NAME + "; INSERT INTO " + PROFILE_TABLE_NAME + " (LoginID, Name, Password) VALUES (@p0, @p1, @p2)",
+                profile.getLoginID(), profile.getName(), profile.getPassword());
+        }
+
+        /// <summary>
+        /// Stores the server's address, in place of any earlier one.
+        /// </summary>
+        public bool saveServerSettings(ServerSettings settings)
+        {
+            return changeRows("DELETE FROM " + SERVER_SETTINGS_TABLE_NAME + "; INSERT INTO " + SERVER_SETTINGS_TABLE_NAME + " (IP, Port) VALUES (@p0, @p1)", settings.getIP(), settings.getPort());
+        }
+
+        /// <summary>
         /// The server's address, or null until it has been entered.
         /// </summary>
         public ServerSettings getServerSettings()

@@ -594,6 +594,41 @@ namespace SMP_WINDOWS
         }
 
         /// <summary>
+        /// The database file, which the app holds open while it runs.
+        /// </summary>
+        public static string DatabasePath
+        {
+            get { return DB_NAME; }
+        }
+
+        /// <summary>
+        /// Stores an imported package with the number of times each of its files may be opened,
+        /// and returns its id; 0 when it could not be stored.
+        /// </summary>
+        public int addPackage(Package package, int openLimit)
+        {
+            changeRows("INSERT INTO " + IMPORTED_PACKAGES_TABLE_NAME + " (Name, Path, ADDED_ON, CID, START_DATE, EXPIRY_DATE, IS_PACKAGE_EXPIRED, OpenLimit, OriginalOpenLimit) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p7)",
+                package.Name, package.Path, package.AddedOn, package.Cid, package.StartDate, package.ExpiryDate, (int)(package.Enabled ? Package.IsPackageExpired.False : Package.IsPackageExpired.True), openLimit);
+            return getPackageID(package.Name, package.Path);
+        }
+
+        /// <summary>
+        /// Stores the token of an imported package with its security key and activation code.
+        /// </summary>
+        public bool addToken(string token, string securityKey, string activationCode, int packageId)
+        {
+            return changeRows("INSERT INTO " + TOKENS_TABLE_NAME + " (TOKEN, SECURITY_KEY, ActivationCode, PackageID) VALUES (@p0, @p1, @p2, @p3)", token, securityKey, activationCode, packageId);
+        }
+
+        /// <summary>
+        /// The folders that hold packages, as they were added.
+        /// </summary>
+        public List<string> getPackagePaths()
+        {
+            return allRows("SELECT Path FROM " + sTBL_PACKAGE_PATHS + " ORDER BY Id", reader => Convert.ToString(reader[TBL_PACKAGE_PATHS.COLUMN_NAMES.PATH]));
+        }
+
+        /// <summary>
         /// Name is unique, so a package is found by name alone, also after its folder has moved.
         /// Returns 0 when there is none.
         /// </summary>

@@ -56,7 +56,7 @@ namespace epub_reader
                 return;
             chapter = index;
             chapterLabel.Text = "Chapter " + (index + 1) + " of " + chapters.Count;
-            browser.Navigate("https://epub.local/" + Uri.EscapeUriString(chapters[index]));
+            browser.Navigate("https://epub.local/" + string.Join("/", chapters[index].Split('/').Select(Uri.EscapeDataString)));
         }
     }
 }

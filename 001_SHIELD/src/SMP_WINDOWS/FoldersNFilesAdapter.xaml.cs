@@ -1382,7 +1382,7 @@ namespace SMP_WINDOWS
             catch (Exception)
             { }
         }
-        public bool fnCheckRecodersAndMonitors()
+        public static bool fnCheckRecodersAndMonitors()
         {
             try
             {

@@ -32,7 +32,7 @@ namespace SHIELD.LiveEvents
             try
             {
                 // Clicks are ignored while fnCheckRecodersAndMonitors reports true.
-                if (_foldersNFilesAdapter.fnCheckRecodersAndMonitors())
+                if (FoldersNFilesAdapter.fnCheckRecodersAndMonitors())
                 {
                     return;
                 }

@@ -78,7 +78,7 @@ namespace SMP_WINDOWS.OnlinePackages
                 });
                 db.updateOnlinePackageDownloadStatus(package.package_name, "Downloaded");
                 db.updateOnlinePackageLocalPath(package.package_name, folder);
-                db.addPackagePath(Path.Combine(folder, "Shield_Content(DND)"));
+                db.addPackagePath(folder);
                 Application.Current.Resources["Adapter.fnRefresh"] = true;
                 txtStatus.Text = package.package_name + " is downloaded.";
             }
