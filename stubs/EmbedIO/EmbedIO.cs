@@ -17,7 +17,7 @@ namespace Unosquare.Labs.EmbedIO
     /// </summary>
     public static class Constants
     {
-        public enum HttpVerbs { Get, Post, Put, Delete }
+        public enum HttpVerbs { Get }
     }
 
     public interface IHttpContext

@@ -85,8 +85,6 @@ namespace Finisar.SQLite
 
         public int ExecuteNonQuery() => command.ExecuteNonQuery();
 
-        public object ExecuteScalar() => command.ExecuteScalar();
-
         public void Dispose() => command.Dispose();
     }
 

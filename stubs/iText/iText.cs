@@ -156,9 +156,9 @@ namespace iText.Kernel.Pdf.Canvas
 
 namespace iText.Layout.Properties
 {
-    public enum TextAlignment { LEFT, CENTER, RIGHT }
+    public enum TextAlignment { LEFT, CENTER }
 
-    public enum HorizontalAlignment { LEFT, CENTER, RIGHT }
+    public enum HorizontalAlignment { CENTER }
 
     public class UnitValue
     {
