@@ -87,10 +87,12 @@ namespace Unosquare.FFME
         public double Volume { get => player.Volume; set => player.Volume = value; }
 
         /// <summary>
-        /// Opens the media, paused at its start; the task ends when it is ready or fails.
+        /// Closes open media, then opens the new one, paused at its start; the task ends when it is ready or fails.
         /// </summary>
         public async Task<bool> Open(Uri source)
         {
+            if (IsOpen)
+                await Close();
             opening = new TaskCompletionSource<bool>();
             player.Source = source;
             player.Pause();

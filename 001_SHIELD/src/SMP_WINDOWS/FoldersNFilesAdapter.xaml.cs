@@ -1285,57 +1285,54 @@ namespace SMP_WINDOWS
 
                         serverWorkerForFileServe.RunWorkerAsync();
                         fileUrl = fileServeSiteUrl;
-                        serverWorkerForHlsPlayer = new System.ComponentModel.BackgroundWorker();
-                        serverWorkerForHlsPlayer.WorkerReportsProgress = true;
-                        serverWorkerForHlsPlayer.WorkerSupportsCancellation = true;
-                        serverWorkerForHlsPlayer.ProgressChanged += (se, ev) =>
-                        {
-                            if (ev.ProgressPercentage == 100)
-                                IsPlayerSiteRunning = true;
-                        };
-                        serverWorkerForHlsPlayer.DoWork +=
-                            new System.ComponentModel.DoWorkEventHandler((se, ev) =>
-                            {
-                                try
-                                {
-                                    Dictionary<string, string> customHeaders = new Dictionary<string, string>
-                                    {
-                                        { "Cache-Control", "no-cache, no-store, must-revalidate, pre-check=0, post-check=0, max-age=0, s-maxage=0" },
-                                        { "Pragma", "no-cache" },
-                                        { "Expires", "0" }
-                                    };
-                                    using (var server = new Unosquare.Labs.EmbedIO.WebServer(hlsPlayerSiteUrl))
-                                    {
-                                        server.EnableCors();
-                                        server.RegisterModule(new Unosquare.Labs.EmbedIO.Modules.StaticFilesModule(System.Windows.Forms.Application.StartupPath + "\\hls\\", customHeaders));
-                                        server.WithWebApiController<SHIELD.hls.WebServicesController>();
-                                        tokenSource_hlsPlayerSite = new CancellationTokenSource();
-                                        task_hlsPlayerSite = server.RunAsync(tokenSource_hlsPlayerSite.Token);
-                                        serverWorkerForHlsPlayer.ReportProgress(100);
-                                        while (serverWorkerForHlsPlayer?.CancellationPending == false)
-                                        {
-                                            System.Threading.Thread.Sleep(100);
-                                        }
-                                    }
-                                }
-                                catch (Exception ex)
-                                {
-                                    MessageBox.Show(ex.ToString());
-                                }
-                            });
-                        serverWorkerForHlsPlayer.RunWorkerAsync();
                         playerUrl = hlsPlayerSiteUrl + "/index.html";
                     }
+                    serverWorkerForHlsPlayer = new System.ComponentModel.BackgroundWorker();
+                    serverWorkerForHlsPlayer.WorkerReportsProgress = true;
+                    serverWorkerForHlsPlayer.WorkerSupportsCancellation = true;
+                    serverWorkerForHlsPlayer.ProgressChanged += (se, ev) =>
+                    {
+                        if (ev.ProgressPercentage == 100)
+                            IsPlayerSiteRunning = true;
+                    };
+                    serverWorkerForHlsPlayer.DoWork +=
+                        new System.ComponentModel.DoWorkEventHandler((se, ev) =>
+                        {
+                            try
+                            {
+                                Dictionary<string, string> customHeaders = new Dictionary<string, string>
+                                {
+                                    { "Cache-Control", "no-cache, no-store, must-revalidate, pre-check=0, post-check=0, max-age=0, s-maxage=0" },
+                                    { "Pragma", "no-cache" },
+                                    { "Expires", "0" }
+                                };
+                                using (var server = new Unosquare.Labs.EmbedIO.WebServer(hlsPlayerSiteUrl))
+                                {
+                                    server.EnableCors();
+                                    server.RegisterModule(new Unosquare.Labs.EmbedIO.Modules.StaticFilesModule(System.Windows.Forms.Application.StartupPath + "\\hls\\", customHeaders));
+                                    server.WithWebApiController<SHIELD.hls.WebServicesController>();
+                                    tokenSource_hlsPlayerSite = new CancellationTokenSource();
+                                    task_hlsPlayerSite = server.RunAsync(tokenSource_hlsPlayerSite.Token);
+                                    serverWorkerForHlsPlayer.ReportProgress(100);
+                                    while (serverWorkerForHlsPlayer?.CancellationPending == false)
+                                    {
+                                        System.Threading.Thread.Sleep(100);
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                MessageBox.Show(ex.ToString());
+                            }
+                        });
+                    serverWorkerForHlsPlayer.RunWorkerAsync();
                 };
                 serverWorker.RunWorkerCompleted +=
                      new System.ComponentModel.RunWorkerCompletedEventHandler((sender, e) =>
                      {
-                         if (streamType == "offline")
+                         while (!((IsPlayerSiteRunning && (IsFileServerRunning || streamType == "online")) || stopPreparingStream))
                          {
-                             while (!((IsPlayerSiteRunning && IsFileServerRunning) || stopPreparingStream))
-                             {
 
-                             }
                          }
                          popup.Close();
                          isPopUpActive = false;
@@ -1934,10 +1931,11 @@ namespace SMP_WINDOWS
                         else
                         {
                             player.Title = "ShieldPlayer - " + System.IO.Path.GetFileNameWithoutExtension(filePath);
+                            player.IsLoadingVideo = false;
+                            // Opening closes the file before, whose watch interval is saved under its own path.
+                            player.OpenMedia(new Uri(finalFilePath));
                             player.OriginalFilePath = filePath;
                             player.PackagePath = currentPkgPath;
-                            player.IsLoadingVideo = false;
-                            player.OpenMedia(new Uri(finalFilePath));
                         }
                     }
                     catch (Exception exe)
