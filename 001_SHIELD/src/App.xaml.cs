@@ -37,10 +37,12 @@ namespace SHIELD
         }
 
         /// <summary>
-        /// Deletes the decrypted files an earlier run left behind.
+        /// Deletes the decrypted files an earlier run left behind; one that cannot be deleted stays
+        /// listed, for the next start.
         /// </summary>
         private static void DeleteDecryptedFiles()
         {
+            string notDeleted = "";
             foreach (string path in SHIELD.Properties.Settings.Default.DecFilePaths.Split(',', StringSplitOptions.RemoveEmptyEntries))
             {
                 try
@@ -50,9 +52,10 @@ namespace SHIELD
                 catch (Exception ex)
                 {
                     Utils.LogFile(ex.Message, ex.ToString(), path);
+                    notDeleted += (notDeleted.Length == 0 ? "" : ",") + path;
                 }
             }
-            SHIELD.Properties.Settings.Default.DecFilePaths = "";
+            SHIELD.Properties.Settings.Default.DecFilePaths = notDeleted;
             SHIELD.Properties.Settings.Default.Save();
         }
 

@@ -25,7 +25,7 @@ namespace ProductKeyBox
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Padding = new Padding(12);
-            parts = Enumerable.Range(0, partCount).Select(i => new TextBox { Width = 70, CharacterCasing = CharacterCasing.Upper, Text = keyParts?.ElementAtOrDefault(i) ?? "" }).ToArray();
+            parts = Enumerable.Range(0, partCount).Select(i => new TextBox { Width = 70, Text = keyParts?.ElementAtOrDefault(i) ?? "" }).ToArray();
             var boxes = new FlowLayoutPanel { AutoSize = true };
             boxes.Controls.AddRange(parts);
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };

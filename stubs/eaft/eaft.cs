@@ -78,9 +78,9 @@ namespace eaft.decrypter
     }
 
     /// <summary>
-    /// Takes package files into this machine's library. The package's licence period and
-    /// security key, as the server gave them, are kept in the package folder's package.config
-    /// and its activation code in license.txt.
+    /// Takes package files into this machine's library. The licence period and security key of
+    /// each package of the folder, as the server gave them, are kept in its package.config, a
+    /// line a package, and the activation code last given in license.txt.
     /// </summary>
     public class ConvertAndAdd
     {
@@ -94,9 +94,14 @@ namespace eaft.decrypter
             this.packagePath = packagePath;
         }
 
+        /// <summary>
+        /// Adds the package's line, period and key separated by a tab; a renewal replaces the line of its key.
+        /// </summary>
         public void writePackageConfiguration(string packagePath, string licencePeriod, string securityKey)
         {
-            File.WriteAllLines(Path.Combine(packagePath, ConfigurationFile), new[] { licencePeriod, securityKey });
+            string configuration = Path.Combine(packagePath, ConfigurationFile);
+            string[] lines = File.Exists(configuration) ? File.ReadAllLines(configuration) : new string[0];
+            File.WriteAllLines(configuration, lines.Where(line => !line.EndsWith("\t" + securityKey)).Append(licencePeriod + "\t" + securityKey).ToArray());
         }
 
         public void writeLicense(string packagePath, string activationCode)
@@ -105,29 +110,32 @@ namespace eaft.decrypter
         }
 
         /// <summary>
-        /// Checks that the file decrypts with the package's security key and makes its media
-        /// record, bound to this machine's MAC address. 1 on success, -1 without a package
-        /// configuration, -2 when the file is not the package's.
+        /// Checks that the file decrypts with the security key of a package of the folder and makes
+        /// its media record, bound to this machine's MAC address. 1 on success, -1 without a
+        /// package configuration, -2 when the file is none of its packages'.
         /// </summary>
         public int startReEncryption(string macAddress, string filePath, string token)
         {
             string configuration = Path.Combine(packagePath, ConfigurationFile);
             if (!File.Exists(configuration))
                 return -1;
-            try
+            foreach (string line in File.ReadAllLines(configuration))
             {
-                using (FileStream file = File.OpenRead(filePath))
-                using (CryptoStream decrypted = PackageCipher.OpenDecrypted(file, File.ReadAllLines(configuration).ElementAtOrDefault(1)))
+                try
                 {
-                    decrypted.CopyTo(Stream.Null);
+                    using (FileStream file = File.OpenRead(filePath))
+                    using (CryptoStream decrypted = PackageCipher.OpenDecrypted(file, line.Substring(line.LastIndexOf('\t') + 1)))
+                    {
+                        decrypted.CopyTo(Stream.Null);
+                    }
+                    mediaRecord = new MediaRecord(filePath, Path.GetFileNameWithoutExtension(filePath), Path.GetFileName(filePath), macAddress, token);
+                    return 1;
+                }
+                catch (Exception)
+                {
                 }
             }
-            catch (Exception)
-            {
-                return -2;
-            }
-            mediaRecord = new MediaRecord(filePath, Path.GetFileNameWithoutExtension(filePath), Path.GetFileName(filePath), macAddress, token);
-            return 1;
+            return -2;
         }
 
         public MediaRecord getMediaRecord() => mediaRecord;

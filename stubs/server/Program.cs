@@ -1,4 +1,5 @@
 // Stand-in for the app's web service (Service.asmx): answers from a JSON data file and stores what it is sent; every licence check refuses.
+// Its root stands in for the maker's online test site, which is not rebuilt, with a page that says so.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -11,6 +12,8 @@ var refused = new JsonObject { ["status"] = "false", ["message"] = "The licence 
 JsonObject Answer(string key, string dataKey) => new JsonObject { ["status"] = "true", [key] = data[dataKey]?.DeepClone() ?? new JsonArray() };
 
 void Save() => File.WriteAllText(dataFile, data.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+
+app.MapGet("/", () => Results.Content("<!DOCTYPE html><html><head><title>Test online</title></head><body><p>This page stands in for the online test site, which is not part of this project.</p></body></html>", "text/html"));
 
 app.MapGet("/Service.asmx/{method}", (string method, HttpRequest request) =>
 {

@@ -71,16 +71,19 @@ namespace SMP_WINDOWS
         /// <summary>
         /// Lists the packages of the stored package folders. In a folder, Shield_Content(DND)
         /// (MediaPathNew), directly or in the Android layout (MediaPath), holds a folder per
-        /// package, with its thumbnail.png. Imported packages show their licence period.
+        /// package, with its thumbnail.png. Imported packages show their licence period. A content
+        /// folder that two stored folders lead to is listed once.
         /// </summary>
         private void PopulatePackages()
         {
             List<DrivesClass> imported = new List<DrivesClass>();
             List<DrivesClass> notImported = new List<DrivesClass>();
+            HashSet<string> listed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             DB_Helper db = DB_Helper.getInstance();
             foreach (string folder in db.getPackagePaths())
             {
-                foreach (string contentFolder in new[] { Path.Combine(folder, mediaPathNew), Path.Combine(folder, mediaPath, mediaPathNew) }.Where(Directory.Exists))
+                foreach (string contentFolder in new[] { Path.Combine(folder, mediaPathNew), Path.Combine(folder, mediaPath, mediaPathNew) }
+                    .Where(candidate => Directory.Exists(candidate) && listed.Add(candidate.TrimEnd('\\', '/'))))
                 {
                     foreach (DirectoryInfo package in new DirectoryInfo(contentFolder).GetDirectories().Where(d => !d.Name.StartsWith(".")))
                     {
@@ -238,12 +241,28 @@ namespace SMP_WINDOWS
                 {
                     filePath = path.Replace(packagePath, ""),
                     title = Path.GetFileNameWithoutExtension(path),
-                    thumbname = "",
+                    thumbname = PackageThumbname(path.Replace(packagePath, ""), packagePath),
                     key = macAddress,
                     token = token,
                     enabled = true,
                     PackageID = packageId
                 }).ToList();
+        }
+
+        /// <summary>
+        /// The thumbname the per-file import stores (\.thumbs\folder\file_ext.png for Package\folder\file.ext),
+        /// where the .thumbs picture the package browser shows for the file exists; "" where none does.
+        /// </summary>
+        private static string PackageThumbname(string filePath, string packagePath)
+        {
+            string thumbsFolder = ConfigurationManager.AppSettings.Get("thumbsFolder");
+            string[] parts = filePath.Split('\\');
+            string pictureFolder = Path.Combine(packagePath, parts[1] == ConfigurationManager.AppSettings.Get("TestsFolder") ? "" : parts[1], thumbsFolder);
+            string withoutExtension = Path.ChangeExtension(string.Join("\\", parts.Skip(2)), null);
+            string picture = withoutExtension + "_" + Path.GetExtension(filePath).TrimStart('.') + ".png";
+            if (!File.Exists(Path.Combine(pictureFolder, picture)) && !File.Exists(Path.Combine(pictureFolder, withoutExtension + ".png")))
+                return "";
+            return "\\" + thumbsFolder + "\\" + picture;
         }
 
         /// <summary>

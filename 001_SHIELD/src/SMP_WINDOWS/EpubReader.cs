@@ -1,3 +1,4 @@
+// Stand-in for the maker's EPUB reader (epub_reader.MainForm): shows the decrypted EPUB in WebView2.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Stand-in for the maker's PDF reader (pdf_reader.MainForm), over the ReaderForm base it shares with the EPUB reader and the Flash player stand-ins.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -32,7 +33,7 @@ namespace SMP_WINDOWS
             StartPosition = FormStartPosition.CenterScreen;
             Controls.Add(webView);
             Load += ReaderForm_Load;
-            FormClosed += (s, e) => SaveReadingStatus();
+            FormClosing += (s, e) => SaveReadingStatus();
         }
 
         private async void ReaderForm_Load(object sender, EventArgs e)
@@ -60,13 +61,15 @@ namespace SMP_WINDOWS
 
         /// <summary>
         /// Serves a file at https://reader.local/ with the given content type, whatever its
-        /// extension, and opens it.
+        /// extension, and opens it. The file is read into memory, so that it is not held open
+        /// and the package browser can delete it.
         /// </summary>
         protected void Navigate(CoreWebView2 browser, string path, string contentType)
         {
+            byte[] content = File.ReadAllBytes(path);
             browser.AddWebResourceRequestedFilter("https://reader.local/*", CoreWebView2WebResourceContext.All);
             browser.WebResourceRequested += (s, e) =>
-                e.Response = browser.Environment.CreateWebResourceResponse(File.OpenRead(path), 200, "OK", "Content-Type: " + contentType);
+                e.Response = browser.Environment.CreateWebResourceResponse(new MemoryStream(content), 200, "OK", "Content-Type: " + contentType);
             browser.Navigate("https://reader.local/file");
         }
 

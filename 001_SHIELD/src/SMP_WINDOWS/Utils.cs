@@ -228,10 +228,17 @@ namespace SMP_WINDOWS
 
         /// <summary>
         /// Registers the extension a decrypted file is given as a copy of .mp4, so that the media
-        /// player opens it.
+        /// player opens it; an extension that is a registered type already is left as it is.
+        /// Only an extension registered here is deleted again.
         /// </summary>
         public static void ReadAndCreateExtension(string extension)
         {
+            using (RegistryKey registered = Registry.ClassesRoot.OpenSubKey(extension))
+            {
+                if (registered != null)
+                    return;
+            }
+            registeredExtensions.Add(extension);
             using (RegistryKey source = Registry.ClassesRoot.OpenSubKey(".mp4"))
             using (RegistryKey target = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + extension))
             {
@@ -242,9 +249,12 @@ namespace SMP_WINDOWS
             }
         }
 
+        private static readonly HashSet<string> registeredExtensions = new HashSet<string>();
+
         public static void DeleteExtension(string extension)
         {
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + extension, false);
+            if (registeredExtensions.Remove(extension))
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\" + extension, false);
         }
 
         /// <summary>
