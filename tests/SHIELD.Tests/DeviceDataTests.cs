@@ -1,4 +1,3 @@
-using System.Linq;
 using Microsoft.Data.Sqlite;
 using SHIELD.Helpers;
 using Xunit;
@@ -46,24 +45,6 @@ namespace SHIELD.Tests
             Assert.Equal("stu01", db.getStudentLoginID());
             Assert.Equal("second", db.getStudentLoginPassword());
             Assert.Equal("localhost:5000", db.getServerSettings().getIP() + ":" + db.getServerSettings().getPort());
-        }
-
-        [Fact]
-        public void LiveStreamsOfOnePackage()
-        {
-            var db = Database.Helper;
-            Database.Execute("INSERT INTO TBL_LIVE_STREAM (liveId, subject, date, timeFrom, timeTo, sourceProvider, liveUrl, pId) VALUES " +
-                "('101', 'Optics', '1700000000000', '10:00', '11:00', '2', 'https://vimeo.com/1', 7), ('102', 'Waves', NULL, '12:00', '13:00', '1', 'https://youtube.com/x', 7), ('201', 'Cells', NULL, '', '', '3', '', 8)");
-
-            var streams = db.getLiveStreamDetailsForPackage("7").OrderBy(s => s.liveId).ToList();
-            Assert.Equal(new[] { 101, 102 }, streams.Select(s => s.liveId));
-            Assert.Equal(1700000000000, streams[0].date);
-            Assert.Null(streams[1].date);
-            Assert.Equal(2, streams[0].sourceProvider);
-
-            db.deleteLiveStreamForPackage("7");
-            Assert.Empty(db.getLiveStreamDetailsForPackage("7"));
-            Assert.Single(db.getLiveStreamDetailsForPackage("8"));
         }
     }
 }

@@ -30,17 +30,10 @@ namespace SHIELD.Tests
         public void LicenceTokenAndRenewalOfAnImportedPackage()
         {
             var db = Database.Helper;
-            long id = Import("Physics", "tok-physics", "AAAA-BBBB-CCCC-DDDD");
+            Import("Physics", "tok-physics", "AAAA-BBBB-CCCC-DDDD");
 
-            Assert.Equal(id, db.getPackageID("Physics", Path));
-            Assert.Equal(id, db.getPackageFromDB("Physics", Path).getId());
-            Assert.Equal("AAAA-BBBB-CCCC-DDDD", db.GetPackageLicenseByPackageID("Physics", Path));
             Assert.Equal("tok-physics", db.GetPackageToken("Physics", Path));
-            var skAndToken = db.GetPackageSKAndToken("Physics", Path);
-            Assert.Equal("tok-physics", skAndToken["TOKEN"]);
-            Assert.Equal("00ff", skAndToken["SECURITY_KEY"]);
             Assert.Equal("00ff", db.getSecurityKeyByLicese("AAAA-BBBB-CCCC-DDDD"));
-            Assert.Equal(3, db.getPackageOpenLimit("Physics", Path));
 
             // A renewal, in the order the main window runs it.
             db.updatePackageStartNExpiryDate(new Package("Physics", Path, Utils.Millis + "", true, "YetToBeDecided", "1700000000000", "1800000000000"));

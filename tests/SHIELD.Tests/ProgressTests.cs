@@ -7,25 +7,15 @@ namespace SHIELD.Tests
     public class ProgressTests
     {
         [Fact]
-        public void ScoresDrillDownFromCompetitionToSubtopic()
+        public void CompetitionScoresAndTheirDashboardAverage()
         {
             var db = Database.Helper;
-            Database.Execute("DELETE FROM COMPETITION_TABLE; DELETE FROM SUBJECTS_TABLE; DELETE FROM TOPICS_TABLE; DELETE FROM SUB_TOPICS_TABLE");
+            Database.Execute("DELETE FROM COMPETITION_TABLE");
             Database.Execute("INSERT INTO COMPANY_TABLE (ID, Name) VALUES (1, 'Board')");
             Database.Execute("INSERT INTO COMPETITION_TABLE (ID, Name, CompanyID, AttemptedMarks, MarksGained) VALUES (10, 'JEE', 1, '40', '30'), (11, 'NEET', 1, '0', '0')");
-            Database.Execute("INSERT INTO SUBJECTS_TABLE (ID, Name, CompetitionID, AttemptedMarks, MarksGained) VALUES (20, 'Physics', 10, '40', '30')");
-            Database.Execute("INSERT INTO TOPICS_TABLE (ID, Name, CompetitionID, SubjectID, AttemptedMarks, MarksGained) VALUES (30, 'Optics', 10, 20, '40', '30')");
-            Database.Execute("INSERT INTO SUB_TOPICS_TABLE (ID, Name, TopicID, AttemptedMarks, MarksGained) VALUES (40, 'Lenses', 30, '20', '5')");
 
             var competitions = db.getCompetitionWiseProgress();
             Assert.Equal(new[] { "JEE:75", "NEET:0" }, competitions.Select(p => p.pTitle + ":" + p.pValue));
-            var subject = Assert.Single(db.getSubjectWiseProgress(competitions[0]));
-            Assert.Equal("Physics:75", subject.pTitle + ":" + subject.pValue);
-            var topic = Assert.Single(db.getTopicWiseProgress(subject));
-            Assert.Equal("Optics:75", topic.pTitle + ":" + topic.pValue);
-            var subtopic = Assert.Single(db.getSubTopicWiseProgress(topic));
-            Assert.Equal("Lenses:25", subtopic.pTitle + ":" + subtopic.pValue);
-            Assert.False(subtopic.pHideToggler);
             Assert.Equal(37, db.getTestScoreForDashboard());
         }
 

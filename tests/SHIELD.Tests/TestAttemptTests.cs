@@ -3,6 +3,7 @@ using System.Linq;
 using SHIELD.Helpers;
 using SHIELD.TestPaper;
 using Xunit;
+using Status = SMP_WINDOWS.Utils.StQuestionStatus;
 
 namespace SHIELD.Tests
 {
@@ -37,19 +38,33 @@ namespace SHIELD.Tests
         }
 
         [Fact]
-        public void ASubmittedAttemptIsScoredStoredAndAddedToTheHierarchy()
+        public void APausedAttemptIsResumedThenScoredStoredAndAddedToTheHierarchy()
         {
             var db = Database.Helper;
             string paperPath = WriteHierarchy(TestEnvironment.NewTempFolder());
             db.loadTestHierarchy(Path.GetDirectoryName(paperPath));
-            var paper = TestDeserializer.DeserializeTest(paperPath).Tests.TestPaper;
+            var questions = TestDeserializer.DeserializeTest(paperPath).Tests.TestPaper.Questions.Question;
             Assert.Equal(0, db.CheckForTestHistory("Mock", paperPath));
 
-            // Paused half way, then submitted.
+            // Started, answered and paused as the test player stores them.
+            db.deleteTestQUESTIONS("801");
+            db.addQUESTIONSToDB(questions.Select((q, i) => new QUESTIONS_TABLE { Question = q._Question, QuestionNumber = i + 1, UserAnswer = "", UserAnswerValue = "", Status = (int)Status.NotVisited, TestID = 801 }).ToList());
+            db.saveTest(new TESTS_TABLE { ID = 801, Name = "Mock", Path = paperPath, Status = 2, RemainingTime = 1800, TotalMarks = 9 });
+            db.saveQuestionAnswer(new QUESTIONS_TABLE { TestID = 801, QuestionNumber = 1, UserAnswer = "B", UserAnswerValue = "y", Status = (int)Status.Answered });
+            db.saveQuestionAnswer(new QUESTIONS_TABLE { TestID = 801, QuestionNumber = 2, UserAnswer = "b", UserAnswerValue = "y", Status = (int)Status.MarkedForReview });
+            db.saveQuestionAnswer(new QUESTIONS_TABLE { TestID = 801, QuestionNumber = 3, UserAnswer = "", UserAnswerValue = "", Status = (int)Status.NotAnswered });
             db.saveTest(new TESTS_TABLE { ID = 801, Name = "Mock", Path = paperPath, Status = 2, PausedState = 1, RemainingTime = 600, TotalMarks = 9 });
+
+            // Resumed as the player reads it back, then submitted.
             Assert.Equal(1, db.CheckForTestHistory("Mock", paperPath));
-            paper.Questions.Question[0].UserAnswer = "B";
-            paper.Questions.Question[1].UserAnswer = "b";
+            Assert.Equal(600, db.getTEST("801").RemainingTime);
+            var paper = TestDeserializer.DeserializeTest(paperPath).Tests.TestPaper;
+            foreach (var saved in db.getQUESTIONS("801"))
+            {
+                paper.Questions.Question[saved.QuestionNumber - 1].UserAnswer = saved.UserAnswer;
+                paper.Questions.Question[saved.QuestionNumber - 1].QuestionAttemptStatus = (Status)saved.Status;
+            }
+            Assert.Equal(new[] { Status.Answered, Status.MarkedForReview, Status.NotAnswered }, paper.Questions.Question.Select(q => q.QuestionAttemptStatus));
             float score = db.submitTest(paper, paperPath, "stu01");
 
             Assert.Equal(3f, score);
@@ -57,7 +72,10 @@ namespace SHIELD.Tests
             var test = db.getTEST("801");
             Assert.Equal(1, test.AttemptedCount);
             Assert.Equal(9, test.TotalMarks);
-            Assert.Equal(3f, Assert.Single(db.getUnSyncedTestsScores().Where(s => s.TestID == 801)).Score);
+            // Waiting for upload: neither a score already sent nor one of a test that has no row.
+            Database.Execute("INSERT INTO TESTS_SCORES_TABLE (TestID, StudentLoginID, Score, TEST_MODE, TestTakenDateTime, IsSubmittedToServer) VALUES (801, 'stu01', 5, 1, '2026-03-01', 1)");
+            Database.Execute("INSERT INTO TESTS_SCORES_TABLE (TestID, StudentLoginID, Score, TEST_MODE, TestTakenDateTime) VALUES (999, 'stu01', 1, 1, '2026-03-01')");
+            Assert.Equal(3f, Assert.Single(db.getUnSyncedTestsScores(), s => s.TestID == 801 || s.TestID == 999).Score);
 
             // 6 marks attempted, 3 gained: 50% at every level.
             var competition = db.getCompetitionWiseProgress().Single(p => p.pComp_id == "510");

@@ -53,7 +53,6 @@ namespace SMP_WINDOWS
             }
             DB_Helper db = DB_Helper.getInstance();
             questions = paper.Questions.Question;
-            questionLevelTiming = string.Equals(paper.QuestionLevelTiming, "true", StringComparison.OrdinalIgnoreCase);
             txtTitle.Text = paper.Title;
             TESTS_TABLE test = db.getTEST(paper.Id);
             if (IsReviewOn)
@@ -67,12 +66,13 @@ namespace SMP_WINDOWS
                 ShowQuestion(0);
                 return;
             }
+            questionLevelTiming = string.Equals(paper.QuestionLevelTiming, "true", StringComparison.OrdinalIgnoreCase);
             db.loadTestHierarchy(Path.GetDirectoryName(originalPath));
             if (test != null && test.PausedState != 0)
             {
                 RestoreAnswers();
                 remainingSeconds = test.RemainingTime;
-                current = questionLevelTiming ? Math.Max(0, questions.FindIndex(q => q.QuestionAttemptStatus == Status.NotVisited)) : 0;
+                current = questionLevelTiming ? Math.Max(0, questions.FindLastIndex(q => q.QuestionAttemptStatus != Status.NotVisited)) : 0;
             }
             else
             {
