@@ -12,7 +12,7 @@ namespace DeleteFile
             string filename = "";
 
             // The last non-empty argument wins. With no arguments the name stays empty, which
-            // gives "ispw_.db" and ".exe".
+            // gives "ispw_.db" and starts no program.
             foreach (var arg in args)
             {
                 if (arg != null && arg != "")
@@ -87,7 +87,11 @@ namespace DeleteFile
                 }
             };
 
-            cmdProcess2.Start();
+            // With no name given there is no program to start.
+            if (filename != "")
+            {
+                cmdProcess2.Start();
+            }
         }
 
         static bool IsFileLocked(FileInfo file)
@@ -101,12 +105,16 @@ namespace DeleteFile
                     stream.Close();
                 }
             }
+            catch (FileNotFoundException)
+            {
+                //the file does not exist (has already been processed)
+                return false;
+            }
             catch (IOException)
             {
                 //the file is unavailable because it is:
                 //still being written to
                 //or being processed by another thread
-                //or does not exist (has already been processed)
                 return true;
             }
 
