@@ -15,9 +15,11 @@ void Save() => File.WriteAllText(dataFile, data.ToJsonString(new JsonSerializerO
 
 app.MapGet("/", () => Results.Content("<!DOCTYPE html><html><head><title>Test online</title></head><body><p>This page stands in for the online test site, which is not part of this project.</p></body></html>", "text/html"));
 
-app.MapGet("/Service.asmx/{method}", (string method, HttpRequest request) =>
+app.MapMethods("/Service.asmx/{method}", new[] { "GET", "POST" }, async (string method, HttpRequest request) =>
 {
-    string query(string name) => request.Query[name].ToString();
+    // A POST sends its values as form data, a GET in the query.
+    var form = request.HasFormContentType ? await request.ReadFormAsync() : null;
+    string query(string name) => (form != null ? form[name] : request.Query[name]).ToString();
     lock (data)
     {
         switch (method)

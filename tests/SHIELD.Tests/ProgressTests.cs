@@ -17,6 +17,9 @@ namespace SHIELD.Tests
             var competitions = db.getCompetitionWiseProgress();
             Assert.Equal(new[] { "JEE:75", "NEET:0" }, competitions.Select(p => p.pTitle + ":" + p.pValue));
             Assert.Equal(37, db.getTestScoreForDashboard());
+
+            Database.Execute("INSERT INTO COMPETITION_TABLE (ID, Name, CompanyID, AttemptedMarks, MarksGained) VALUES (12, 'CET', 1, NULL, NULL)");
+            Assert.Equal("CET:0", db.getCompetitionWiseProgress().Select(p => p.pTitle + ":" + p.pValue).Last());
         }
 
         [Fact]

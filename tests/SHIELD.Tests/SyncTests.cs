@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -41,15 +43,20 @@ namespace SHIELD.Tests
         [Fact]
         public void PasswordChangeNeedsTheCurrentPassword()
         {
-            // As ChangePassword builds the call.
-            string call(string oldPassword, string newPassword) => "http://127.0.0.1:" + server.Port + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword +
-                "?StudentLoginId=stu01&oldpassword=" + java.net.URLEncoder.encode(oldPassword, "UTF-8") + "&newpassword=" + java.net.URLEncoder.encode(newPassword, "UTF-8");
+            // As ChangePassword builds the call and hands it to its worker.
+            Dictionary<string, string> call(string oldPassword, string newPassword)
+            {
+                var work = new DoWorkEventArgs(new[] { "http://127.0.0.1:" + server.Port + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword,
+                    "StudentLoginId=stu01&oldpassword=" + java.net.URLEncoder.encode(oldPassword, "UTF-8") + "&newpassword=" + java.net.URLEncoder.encode(newPassword, "UTF-8") });
+                new Utils().callWebService(null, work);
+                return (Dictionary<string, string>)work.Result;
+            }
 
-            Assert.Equal("success", Utils.callWebService(call("first", "n3w pass&word"))["status"]);
-            var refused = Utils.callWebService(call("first", "other"));
+            Assert.Equal("success", call("first", "n3w pass&word")["status"]);
+            var refused = call("first", "other");
             Assert.Equal("failure", refused["status"]);
             Assert.False(string.IsNullOrEmpty(refused["message"]));
-            Assert.Equal("success", Utils.callWebService(call("n3w pass&word", "first"))["status"]);
+            Assert.Equal("success", call("n3w pass&word", "first")["status"]);
         }
 
         [Fact]

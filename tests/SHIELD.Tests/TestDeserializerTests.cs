@@ -9,7 +9,7 @@ namespace SHIELD.Tests
     public class TestDeserializerTests
     {
         private const string Paper =
-            "<Test><tests><TestPaper Id=\"7\" Title=\"Physics\" NumberOfQuestions=\"4\" TotalMarks=\"10\" Duration=\"30\" CanBePaused=\"true\"><questions>" +
+            "<Test><tests><TestPaper Id=\"7\" Title=\"Physics\" NumberOfQuestions=\"5\" TotalMarks=\"11\" Duration=\"30\" CanBePaused=\"true\"><questions>" +
             "<Question Id=\"1\" MaxMarks=\"1\" NegativeMarks=\"0\" Question=\"Speed of light?\" Answer=\"a\"><Options>" +
             "<Option Id=\"a\" Value=\"c\" /><Option Id=\"b\" Value=\"g\" /></Options></Question>" +
             "<Question Id=\"2\" MaxMarks=\"2\" Question=\"Broken \uFFFD text\"><Options><Option Id=\"a\" Value=\"x\" /></Options></Question>" +
@@ -17,6 +17,7 @@ namespace SHIELD.Tests
             "<Option Id=\"a\" Value=\"x\" /><Option Id=\"b\" Value=\"?\u093F\" /></Options></Question>" +
             "<Question Id=\"4\" MaxMarks=\"4\" Question=\"Unit of force?\" Answer=\"b\"><Options>" +
             "<Option Id=\"a\" Value=\"joule\" /><Option Id=\"b\" Value=\"newton\" /><Option Id=\"c\" OptionImagePath=\"f.png\" isOptionImage=\"true\" /></Options></Question>" +
+            "<Question Id=\"5\" MaxMarks=\"1\" Answer=\"a\"><Options><Option Id=\"a\" Value=\"yes\" /></Options></Question>" +
             "</questions></TestPaper></tests></Test>";
 
         private static string WriteTemp(string content)
@@ -33,11 +34,12 @@ namespace SHIELD.Tests
 
             var paper = test.Tests.TestPaper;
             Assert.Equal("Physics", paper.Title);
-            Assert.Equal(new[] { "1", "4" }, paper.Questions.Question.Select(q => q.Id));
+            // A question with no text, as an image question, stays.
+            Assert.Equal(new[] { "1", "4", "5" }, paper.Questions.Question.Select(q => q.Id));
             Assert.Equal(new[] { "joule", "newton", null }, paper.Questions.Question[1].Options.Option.Select(o => o.Value));
             Assert.Equal("Speed of light?", paper.Questions.Question[0]._Question);
-            Assert.Equal("2", paper.NumberOfQuestions);
-            Assert.Equal("5", paper.TotalMarks);
+            Assert.Equal("3", paper.NumberOfQuestions);
+            Assert.Equal("6", paper.TotalMarks);
         }
 
         [Fact]

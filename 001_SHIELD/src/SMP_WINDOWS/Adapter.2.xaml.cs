@@ -50,6 +50,7 @@ namespace SMP_WINDOWS
                     catch (Exception ex)
                     {
                         Utils.LogFile(ex.Message, ex.ToString(), "");
+                        throw;
                     }
                 }
 
@@ -90,12 +91,26 @@ namespace SMP_WINDOWS
                     catch (Exception ex)
                     {
                         Utils.LogFile(ex.Message, ex.ToString(), "");
+                        throw;
                     }
+                }
+
+                // Check for deleted, new and changed files
+                foreach (FileInfo oldFile in oldDir.GetFiles())
+                {
+                    if (!File.Exists(Path.Combine(newPackagePath, oldFile.Name)))
+                        oldFile.Delete();
+                }
+                foreach (FileInfo newFile in newDir.GetFiles())
+                {
+                    newFile.CopyTo(Path.Combine(oldPackagePath, newFile.Name), true);
                 }
             }
             catch (Exception ex)
             {
+                // The update's caller reports the failure; running the update again finishes it.
                 Utils.LogFile(ex.Message, ex.ToString(), "");
+                throw;
             }
         }
 

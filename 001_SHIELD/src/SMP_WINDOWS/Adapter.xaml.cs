@@ -413,7 +413,7 @@ namespace SMP_WINDOWS
                     }
                     else if (lastFileName == mediaPath.Split('\\')[0] || lastFileName == mediaPathNew.Split('\\')[0])
                     {
-                        DB_Helper.getInstance().addPackagePath(folderPath.Replace(lastFileName, ""));
+                        DB_Helper.getInstance().addPackagePath(folderPath.Substring(0, folderPath.Length - lastFileName.Length));
                         PopulatePackages();
                     }
                     else
@@ -446,7 +446,11 @@ namespace SMP_WINDOWS
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), "btnBrowsePackageForImport_Click");
+                MessageBox.Show("Error occurred, please contact support team", "Error!", MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
         }
 
         private void Tile_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -588,7 +592,12 @@ namespace SMP_WINDOWS
                     fnRefresh();
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), "btnImportedPackage_RightClick");
+                MessageBox.Show("Error occurred, please contact support team", "Error!", MessageBoxButton.OK, MessageBoxImage.Stop);
+                fnRefresh();
+            }
         }
 
         private void btnUpgradePackage_Click(object sender, RoutedEventArgs e)
@@ -700,7 +709,11 @@ namespace SMP_WINDOWS
                     bw.RunWorkerAsync(dic_SK_Token);
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), "btnUpgradePackage_Click");
+                MessageBox.Show("Error occurred, please contact support team", "Error!", MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
         }
 
         private void btnRenewLicense_Click(object sender, RoutedEventArgs e)
@@ -1003,12 +1016,12 @@ namespace SMP_WINDOWS
 
             }
             bool failed = false;
+            Guid BGuid = Guid.NewGuid();
+            string tempPackagePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(),"SHIELD" + BGuid.ToString());
             await Task.Factory.StartNew(() =>
             {
                 
                 string packagePath = localAppData + @"\" + package.package_name;
-                Guid BGuid = Guid.NewGuid();
-                string tempPackagePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(),"SHIELD" + BGuid.ToString());
                 System.IO.Directory.CreateDirectory(tempPackagePath);
                 MyDownloader downloader;
                 try
@@ -1045,6 +1058,9 @@ namespace SMP_WINDOWS
                     }));
                     return;
                 }
+                // Closing the popup cancels the update before the package is changed.
+                if (cancelSource.IsCancellationRequested)
+                    return;
                 try
                 {
                     string videoPath = DB_Helper.getInstance().GetPackageToken(package.package_name, CurrentPackagePath);
@@ -1063,7 +1079,15 @@ namespace SMP_WINDOWS
                     }));
                 }
             }, cancelSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-            if (failed)
+            try
+            {
+                Directory.Delete(tempPackagePath, true);
+            }
+            catch (Exception ex)
+            {
+                Utils.LogFile(ex.Message, ex.ToString(), tempPackagePath);
+            }
+            if (failed || cancelSource.IsCancellationRequested)
                 return;
             popup.Close();
             popup = null;

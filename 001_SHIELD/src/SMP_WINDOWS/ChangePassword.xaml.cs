@@ -64,7 +64,7 @@ namespace SMP_WINDOWS
                 string queryString = "StudentLoginId=" + objProfile.getLoginID() + "&oldpassword=" + java.net.URLEncoder.encode(txtCurrentPassword.Password, "UTF-8") +
                    "&newpassword=" + java.net.URLEncoder.encode(txtNewPassword.Password, "UTF-8");
 
-                string ws_path = "http://" + settings.getIP() + ":" + settings.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword + "?" + queryString;
+                string ws_path = "http://" + settings.getIP() + ":" + settings.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword;
 
                 if (Utils.CheckNetworkConnectivity(true))
                 {
@@ -77,7 +77,8 @@ namespace SMP_WINDOWS
                     worker.DoWork += objUtk.callWebService;
                     worker.RunWorkerCompleted += worker_ChangeStudentPassword;
 
-                    worker.RunWorkerAsync(ws_path);
+                    // The passwords are posted as form data, so they stay out of the URL.
+                    worker.RunWorkerAsync(new[] { ws_path, queryString });
                 }
             }
             catch (Exception ex)
@@ -129,7 +130,9 @@ namespace SMP_WINDOWS
             }
             catch (Exception ex)
             {
-
+                // Such as an answer without a status or message.
+                Utils.LogFile(ex.Message, ex.ToString(), "");
+                MessageBox.Show("Something is gone wrong", "Warning", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }

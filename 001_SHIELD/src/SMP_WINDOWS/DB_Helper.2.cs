@@ -584,7 +584,7 @@ namespace SMP_WINDOWS
                 command = m_dbConnection.CreateCommand();
                 command.CommandText = sql;
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     // The flags are stored as text, and Convert.ToBoolean accepts only "True" or
@@ -814,11 +814,11 @@ namespace SMP_WINDOWS
                 {
                     m_dbConnection.Open();
 
-                    // Times are kept as 12-hour clock text with AM/PM and the date as yyyy-MM-dd.
-                    // The Date column comes from the start time, so a session that runs past
-                    // midnight is filed under the day it started.
+                    // Times are kept as 24-hour clock text and the date as yyyy-MM-dd. The Date
+                    // column comes from the start time, so a session that runs past midnight is
+                    // filed under the day it started.
                     string sql = string.Format(@"INSERT INTO WatchHistory (StartTime, EndTime, Media, Date) 
-                            VALUES ('{0:hh:mm:ss tt}', '{1:hh:mm:ss tt}', '{2}', '{3:yyyy-MM-dd}');",
+                            VALUES ('{0:HH:mm:ss}', '{1:HH:mm:ss}', '{2}', '{3:yyyy-MM-dd}');",
                                     startDateTime, endDateTime, EscapeSqlText(filename), startDateTime);
                     using (SQLiteCommand command = m_dbConnection.CreateCommand())
                     {

@@ -178,8 +178,8 @@ namespace SMP_WINDOWS
                 cmd.Transaction = conn.BeginTransaction();
                 foreach (var qtobj in qtobjList)
                 {
-                    // An insert that throws is skipped silently and the loop goes on. The
-                    // remaining rows are still committed, and the method still returns true.
+                    // An insert that throws ends the batch: nothing is committed, the error is
+                    // logged and the method returns false.
                     try
                     {
                         string cmd1 = "INSERT INTO " + sQUESTIONS_TABLE + " (" + QUESTIONS_TABLE.COLUMN_NAMES.Question
@@ -201,11 +201,10 @@ namespace SMP_WINDOWS
                     }
                     catch (Exception)
                     {
-
+                        throw;
                     }
                 }
-                // The method commits even when every row failed. An empty list commits nothing and
-                // returns true.
+                // An empty list commits nothing and returns true.
                 cmd.Transaction.Commit();
                 return true;
             }
@@ -407,9 +406,10 @@ namespace SMP_WINDOWS
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    double attemptedMarks = Convert.ToDouble(reader[COMPETITION_TABLE.COLUMN_NAMES.AttemptedMarks]);
-                    double marksGained = Convert.ToDouble(reader[COMPETITION_TABLE.COLUMN_NAMES.MarksGained]);
-                    // A zero sum of attempted marks shows as 0% rather than throwing.
+                    double attemptedMarks = Convert.ToDouble(reader[COMPETITION_TABLE.COLUMN_NAMES.AttemptedMarks] == DBNull.Value ? 0 : reader[COMPETITION_TABLE.COLUMN_NAMES.AttemptedMarks]);
+                    double marksGained = Convert.ToDouble(reader[COMPETITION_TABLE.COLUMN_NAMES.MarksGained] == DBNull.Value ? 0 : reader[COMPETITION_TABLE.COLUMN_NAMES.MarksGained]);
+                    // A null sum, of marks that are all null, reads as 0, and a zero sum of attempted marks
+                    // shows as 0% rather than throwing.
                     double scr = ((attemptedMarks != 0) ? ((marksGained * 100) / attemptedMarks) : 0);
 
                     pm_list.Add(new ProgressModel
@@ -462,8 +462,8 @@ namespace SMP_WINDOWS
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    double attemptedMarks = Convert.ToDouble(reader[SUBJECTS_TABLE.COLUMN_NAMES.AttemptedMarks]);
-                    double marksGained = Convert.ToDouble(reader[SUBJECTS_TABLE.COLUMN_NAMES.MarksGained]);
+                    double attemptedMarks = Convert.ToDouble(reader[SUBJECTS_TABLE.COLUMN_NAMES.AttemptedMarks] == DBNull.Value ? 0 : reader[SUBJECTS_TABLE.COLUMN_NAMES.AttemptedMarks]);
+                    double marksGained = Convert.ToDouble(reader[SUBJECTS_TABLE.COLUMN_NAMES.MarksGained] == DBNull.Value ? 0 : reader[SUBJECTS_TABLE.COLUMN_NAMES.MarksGained]);
                     double scr = ((attemptedMarks != 0) ? ((marksGained * 100) / attemptedMarks) : 0);
 
                     pm_list.Add(new ProgressModel
@@ -517,8 +517,8 @@ namespace SMP_WINDOWS
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    double attemptedMarks = Convert.ToDouble(reader[TOPICS_TABLE.COLUMN_NAMES.AttemptedMarks]);
-                    double marksGained = Convert.ToDouble(reader[TOPICS_TABLE.COLUMN_NAMES.MarksGained]);
+                    double attemptedMarks = Convert.ToDouble(reader[TOPICS_TABLE.COLUMN_NAMES.AttemptedMarks] == DBNull.Value ? 0 : reader[TOPICS_TABLE.COLUMN_NAMES.AttemptedMarks]);
+                    double marksGained = Convert.ToDouble(reader[TOPICS_TABLE.COLUMN_NAMES.MarksGained] == DBNull.Value ? 0 : reader[TOPICS_TABLE.COLUMN_NAMES.MarksGained]);
                     double scr = ((attemptedMarks != 0) ? ((marksGained * 100) / attemptedMarks) : 0);
 
                     pm_list.Add(new ProgressModel
@@ -573,8 +573,8 @@ namespace SMP_WINDOWS
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    double attemptedMarks = Convert.ToDouble(reader[SUB_TOPICS_TABLE.COLUMN_NAMES.AttemptedMarks]);
-                    double marksGained = Convert.ToDouble(reader[SUB_TOPICS_TABLE.COLUMN_NAMES.MarksGained]);
+                    double attemptedMarks = Convert.ToDouble(reader[SUB_TOPICS_TABLE.COLUMN_NAMES.AttemptedMarks] == DBNull.Value ? 0 : reader[SUB_TOPICS_TABLE.COLUMN_NAMES.AttemptedMarks]);
+                    double marksGained = Convert.ToDouble(reader[SUB_TOPICS_TABLE.COLUMN_NAMES.MarksGained] == DBNull.Value ? 0 : reader[SUB_TOPICS_TABLE.COLUMN_NAMES.MarksGained]);
                     double scr = ((attemptedMarks != 0) ? ((marksGained * 100) / attemptedMarks) : 0);
 
                     pm_list.Add(new ProgressModel

@@ -124,18 +124,25 @@ namespace SMP_WINDOWS
         }
 
         /// <summary>
-        /// Uses the last entry GetDirectories returns. Skipping 6 characters removes the leading
-        /// "\media", so "\media3" yields 4 and a bare "\media" yields 1. Any failure returns 0,
-        /// including a missing folder, no subdirectories, or a non-numeric suffix.
+        /// One more than the highest numbered media folder. Skipping 6 characters removes the
+        /// leading "\media", so "\media3" counts 3 and a bare "\media" 0; other folders are passed
+        /// over. With no media folder, or on any failure, such as a missing folder, it returns 0.
         /// </summary>
         private int getMediaFolderNumber(string path)
         {
             try
             {
                 string[] subdirectories = Directory.GetDirectories(path);
-                string fileNo = subdirectories[subdirectories.Length - 1].Substring(subdirectories[subdirectories.Length - 1].LastIndexOf(@"\"), subdirectories[subdirectories.Length - 1].Length - subdirectories[subdirectories.Length - 1].LastIndexOf(@"\"));
-                string str = ((fileNo.Substring(6, fileNo.Length - 6).ToString() == null) || (fileNo.Substring(6, fileNo.Length - 6).ToString() == "")) ? "0" : fileNo.Substring(6, fileNo.Length - 6).ToString();
-                int file = Convert.ToInt16(str);
+                int file = -1;
+                foreach (string subdirectory in subdirectories)
+                {
+                    string fileNo = subdirectory.Substring(subdirectory.LastIndexOf(@"\"), subdirectory.Length - subdirectory.LastIndexOf(@"\"));
+                    if (!fileNo.StartsWith(@"\media"))
+                        continue;
+                    string str = ((fileNo.Substring(6, fileNo.Length - 6).ToString() == null) || (fileNo.Substring(6, fileNo.Length - 6).ToString() == "")) ? "0" : fileNo.Substring(6, fileNo.Length - 6).ToString();
+                    if (int.TryParse(str, out int number))
+                        file = Math.Max(file, number);
+                }
                 return file += 1;
             }
             catch (Exception ex)
@@ -146,6 +153,11 @@ namespace SMP_WINDOWS
         private void Bgw_CopyPackageToInternalDrive_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             pb.Close();
+            if (e.Error != null)
+            {
+                Utils.LogFile(e.Error.Message, e.Error.ToString(), "");
+                MessageBox.Show("The package could not be copied completely.\n" + e.Error.Message, "Copying Package", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             // The flag is cleared before Close so that Window_Closing does not cancel it. The
             // window closes whether or not the copy reported an error.
             IsProgressbarActive = false;

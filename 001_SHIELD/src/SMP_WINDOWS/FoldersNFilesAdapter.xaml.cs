@@ -104,8 +104,8 @@ namespace SMP_WINDOWS
             this.rootPath = path;
             this.currentPkgPath = currentPkgPath;
             this.currentPkgName = currentPkgName;
-            GetFolderOrFileInfoNDisplay(rootPath);
             GetDownloadOrStreamAllowed();
+            GetFolderOrFileInfoNDisplay(rootPath);
             this.Loaded += delegate
             {
             };
@@ -119,6 +119,9 @@ namespace SMP_WINDOWS
                     }
                     else
                     {
+                        // Minimizing removed the meeting's keyboard hook as well; it is set again here.
+                        if (kbh_HookProc != null && kbh_Handle == IntPtr.Zero)
+                            kbh_Handle = SHIELD.KeyboardHook.SetWindowsHookEx((int)SHIELD.KeyboardHook.WH.KEYBOARD_LL, kbh_HookProc, Marshal.GetHINSTANCE(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0]), 0);
                         RegisterHotKey(ZoomMeetingHWND);
                     }
 
@@ -295,6 +298,7 @@ namespace SMP_WINDOWS
                 fs.Flush();
                 fs.Close();
                 fs.Dispose();
+                client?.Dispose();
                 client = new System.Net.WebClient();
                 client.DownloadProgressChanged += (sesend, eesent) =>
                 {
@@ -861,6 +865,10 @@ namespace SMP_WINDOWS
             {
 
             }
+            // The protection checks and the keyboard hook end with the meeting.
+            timer?.Stop();
+            timerForScreenDetector?.Stop();
+            kbh_HookProc = null;
             UpdateZoomStatus("Zoom session has ended!");
             ZoomStatusDialog.Close();
             ZoomStatusDialog = null;
@@ -906,6 +914,7 @@ namespace SMP_WINDOWS
                 {
                     SHIELD.KeyboardHook.UnhookWindowsHookEx(kbh_Handle);
                 }
+                kbh_Handle = IntPtr.Zero;
             }
             catch (Exception ex)
             {
@@ -921,7 +930,7 @@ namespace SMP_WINDOWS
             UpdateZoomStatus("Joined Meeting as: " + e.User);
             Utils.PreventScreenCapture(e.MeetingHWND, true);
             kbh_HookProc = new SHIELD.KeyboardHook.HookProc(LowLevelKeyboardProc);
-            kbh_Handle = SHIELD.KeyboardHook.SetWindowsHookEx((int)SHIELD.KeyboardHook.WH.KEYBOARD_LL, kbh_HookProc, ZoomMeetingHWND, 0);
+            kbh_Handle = SHIELD.KeyboardHook.SetWindowsHookEx((int)SHIELD.KeyboardHook.WH.KEYBOARD_LL, kbh_HookProc, Marshal.GetHINSTANCE(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0]), 0);
             this.RegisterHotKey(ZoomMeetingHWND);
             timerForScreenDetector = new System.Windows.Threading.DispatcherTimer();
             timerForScreenDetector.Interval = TimeSpan.FromSeconds(5);
@@ -1332,11 +1341,16 @@ namespace SMP_WINDOWS
                      {
                          while (!((IsPlayerSiteRunning && (IsFileServerRunning || streamType == "online")) || stopPreparingStream))
                          {
-
+                             // Lets the popup's Cancel click run while the servers start.
+                             Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate { }));
                          }
                          popup.Close();
                          isPopUpActive = false;
-                         if (string.IsNullOrWhiteSpace(playerUrl) || string.IsNullOrWhiteSpace(fileUrl))
+                         if (stopPreparingStream)
+                         {
+                             fnCloseServiceWorkersForOfflineStream();
+                         }
+                         else if (string.IsNullOrWhiteSpace(playerUrl) || string.IsNullOrWhiteSpace(fileUrl))
                          {
                              fnCloseServiceWorkersForOfflineStream();
                              MessageBox.Show("Can't play file.\nSome error occurred.\nPlease try again or contact support team", "Internal error");
@@ -1361,8 +1375,9 @@ namespace SMP_WINDOWS
                              string cc = SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "ClientCode");
                              MediaRecord record = DB_Helper.getInstance().getFileReadingStatus(filePath.Replace(currentPkgPath, ""));
                              int resumationTime = Convert.ToInt32(record.completedDuration);
-                             string qsParams = "fileUrl=" + fileUrl + "/master.m3u8" + "&ac=" + accessControl + "&si=" + name + "&sn=" + studName + "&ppip=" + ppip +
-                                 "&sp=" + password + "&sl=" + isUserMinor + "&cc=" + cc + "&did=" + Utils.GetMACAddress() + "&seektime=" + resumationTime;
+                             string qsParams = "fileUrl=" + java.net.URLEncoder.encode(fileUrl + "/master.m3u8", "UTF-8") + "&ac=" + java.net.URLEncoder.encode(accessControl, "UTF-8") +
+                                 "&si=" + java.net.URLEncoder.encode(name, "UTF-8") + "&sn=" + java.net.URLEncoder.encode(studName, "UTF-8") + "&ppip=" + java.net.URLEncoder.encode(ppip, "UTF-8") +
+                                 "&sp=" + java.net.URLEncoder.encode(password, "UTF-8") + "&sl=" + isUserMinor + "&cc=" + java.net.URLEncoder.encode(cc, "UTF-8") + "&did=" + Utils.GetMACAddress() + "&seektime=" + resumationTime;
                              SHIELD.hls.hlsPlayer objLivePlayer = new SHIELD.hls.hlsPlayer(playerUrl, qsParams, filePath, currentPkgPath);
                              objLivePlayer.Closed += (a, b) =>
                              {
@@ -1633,6 +1648,8 @@ namespace SMP_WINDOWS
             if (mr == null)
             {
                 e.Result = -2;
+                try { Utils.DeleteExtension(extension); } catch (Exception) { }
+                try { Directory.Delete(tempDir); } catch (Exception) { }
                 return;
             }
             string token = mr.key;
@@ -1669,6 +1686,8 @@ namespace SMP_WINDOWS
             if (Utils.GetMACAddress() != token)
             {
                 e.Result = -1;
+                try { Utils.DeleteExtension(extension); } catch (Exception) { }
+                try { Directory.Delete(tempDir); } catch (Exception) { }
                 return;
             }
             if (((System.ComponentModel.BackgroundWorker)sender).CancellationPending)
@@ -1769,12 +1788,13 @@ namespace SMP_WINDOWS
 
             try
             {
+                decryptAndPlay = null;
                 decryptAndPlay = new eaft.decrypter.DecryptAndPlay(orginalFilePath);
                 result = decryptAndPlay.decryptFile(encryptedDataFilePath, securityKey, token, token);
             }
             catch (Exception es)
             {
-
+                Utils.LogFile(es.Message, es.ToString(), orginalFilePath);
             }
             if (result != null)
                 e.Result = result;
@@ -2171,6 +2191,11 @@ namespace SMP_WINDOWS
                         break;
                 }
             }
+            else
+            {
+                // The decrypter could not be made.
+                MessageBox.Show("Unable to load file. \nPlease try again after some time.", "Error");
+            }
         }
         private void ShieldPlayer_OnPlayerOnClosed(object o, EventArgs eventArgs)
         {
@@ -2336,6 +2361,7 @@ namespace SMP_WINDOWS
                 fullName = infoFiles[i].FullName;
                 fileOrFolderName = infoFiles[i].Name;
                 isFolder = false;
+                isCompleted = false;
                 string imageSourcePath = "";
                 string relativefullName = fullName.Replace(currentPkgPath, "");
                 string thumbnailRelativePath = DB_Helper.getInstance().getThumbnailsPathForPackagedFile(relativefullName);

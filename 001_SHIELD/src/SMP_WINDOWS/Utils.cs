@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.Json;
 using System.Windows;
 using Microsoft.Win32;
@@ -113,14 +114,18 @@ namespace SMP_WINDOWS
         }
 
         /// <summary>
-        /// GETs the url and flattens the JSON object it answers: text as it is, any other value as
-        /// its JSON (true, 12, [..]). Null when the call or the parsing fails.
+        /// GETs the url, or POSTs formData (url-encoded) to it, and flattens the JSON object it
+        /// answers: text as it is, any other value as its JSON (true, 12, [..]). Null when the call
+        /// or the parsing fails.
         /// </summary>
-        public static Dictionary<string, string> callWebService(string url)
+        public static Dictionary<string, string> callWebService(string url, string formData = null)
         {
             try
             {
-                using (JsonDocument answer = JsonDocument.Parse(httpClient.GetStringAsync(url).GetAwaiter().GetResult()))
+                string text = formData == null ? httpClient.GetStringAsync(url).GetAwaiter().GetResult()
+                    : httpClient.PostAsync(url, new StringContent(formData, Encoding.UTF8, "application/x-www-form-urlencoded")).GetAwaiter().GetResult()
+                        .EnsureSuccessStatusCode().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                using (JsonDocument answer = JsonDocument.Parse(text))
                 {
                     return answer.RootElement.EnumerateObject().ToDictionary(p => p.Name,
                         p => p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText());
@@ -134,11 +139,13 @@ namespace SMP_WINDOWS
         }
 
         /// <summary>
-        /// A BackgroundWorker handler: e.Argument is the url, e.Result the answer or null.
+        /// A BackgroundWorker handler: e.Argument is the url and the form data to post, e.Result
+        /// the answer or null.
         /// </summary>
         public void callWebService(object sender, DoWorkEventArgs e)
         {
-            e.Result = callWebService(Convert.ToString(e.Argument));
+            string[] call = (string[])e.Argument;
+            e.Result = callWebService(call[0], call[1]);
         }
 
         /// <summary>

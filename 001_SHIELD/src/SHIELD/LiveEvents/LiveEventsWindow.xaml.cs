@@ -131,13 +131,10 @@ namespace SHIELD.LiveEvents
                     dt = dt.AddDays(1);
                     liveModel.date = dt.ToString("D");
 
-                    DateTime dtUtc = TimeZoneInfo.ConvertTimeToUtc(dt, TimeZoneInfo.Local);
-
-                    // The start and end times are joined to the UTC-converted day and parsed with
-                    // the current culture, then compared to local now; on a day that shifts under
-                    // UTC conversion the window lands on the wrong date.
-                    DateTime fromTime = DateTime.Parse(dtUtc.Date.ToString("d") + " " + i.timeFrom);
-                    DateTime toTime = DateTime.Parse(dtUtc.ToString("d") + " " + i.timeTo);
+                    // The start and end times are joined to the session's local day, the day shown,
+                    // and parsed with the current culture, then compared to local now.
+                    DateTime fromTime = DateTime.Parse(dt.Date.ToString("d") + " " + i.timeFrom);
+                    DateTime toTime = DateTime.Parse(dt.ToString("d") + " " + i.timeTo);
                     DateTime localTime = DateTime.Now;
                     // Both ends are inclusive. If timeTo is earlier than timeFrom, as for a
                     // session over midnight, it never shows as live.

@@ -194,10 +194,12 @@ namespace SHIELD.ShieldMediaPlayer
 
         /// <summary>
         /// Removing the old names first lets the list be rebuilt without leftovers. AddOrReplace
-        /// tolerates names that were already registered.
+        /// tolerates names that were already registered. While the protection overlay shows, the
+        /// keys stay off, so activating or restoring the window cannot resume playback.
         /// </summary>
         private void RegisterHotKeys()
         {
+            if (SecurityMessageGrid.Visibility == Visibility.Visible) return;
             UnRegisterHotKeys();
             _hotKeysList.Clear();
 

@@ -13,6 +13,10 @@ namespace SHIELD.TestPaper
     /// </summary>
     public static class TestDeserializer
     {
+        // This constructor builds a serializer assembly on each call, so one is kept for every
+        // paper.
+        private static readonly XmlSerializer testSerializer = new XmlSerializer(typeof(Test), new XmlRootAttribute("Test"));
+
         private static Test GetValidTest(Test objTest)
         {
             if (objTest != null)
@@ -28,7 +32,8 @@ namespace SHIELD.TestPaper
                 // Iterates a copy so removing from the live list does not break the enumeration.
                 foreach (var q in objTest.Tests.TestPaper.Questions.Question.ToList())
                 {
-                    if (specialCharacters.Any(c => q._Question.Contains(c)))
+                    // A question with no text, such as one shown as an image, has nothing to check.
+                    if (q._Question != null && specialCharacters.Any(c => q._Question.Contains(c)))
                     {
                         bool removed = objTest.Tests.TestPaper.Questions.Question.Remove(q);
                         // Counts are strings, so each removal parses, subtracts and writes back; a
@@ -68,11 +73,14 @@ namespace SHIELD.TestPaper
         }
 
         /// <summary>
-        /// Keeps only characters XmlConvert accepts, so the serializer does not reject the text.
+        /// Keeps only characters XmlConvert accepts, and whole surrogate pairs, so the serializer
+        /// does not reject the text.
         /// </summary>
         private static string RemoveInvalidXmlChars(string content)
         {
-            return new string(content.Where(ch => XmlConvert.IsXmlChar(ch)).ToArray());
+            return new string(content.Where((ch, i) => XmlConvert.IsXmlChar(ch)
+                || (i + 1 < content.Length && XmlConvert.IsXmlSurrogatePair(content[i + 1], ch))
+                || (i > 0 && XmlConvert.IsXmlSurrogatePair(ch, content[i - 1]))).ToArray());
         }
 
         public static Test DeserializeTest(string finalFilePath)
@@ -85,7 +93,7 @@ namespace SHIELD.TestPaper
 
             try
             {
-                XmlSerializer objTest = new XmlSerializer(typeof(Test), new XmlRootAttribute("Test"));
+                XmlSerializer objTest = testSerializer;
 
                 using (StringReader reader = new StringReader(finalcontent))
                 {

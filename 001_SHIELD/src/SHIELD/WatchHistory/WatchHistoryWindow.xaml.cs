@@ -121,9 +121,8 @@ namespace SHIELD.WatchHistory
 				parent.TotalTimeInSec += item.TotalTimeInSec;
 				parent.TotalCount++;
 				parent.MediaType = "Folder";
-				// Increments the item's own ReviewCount before it is tested, so at this level the
-				// "reviewed" branch is always taken and every item counts as fully watched for the
-				// top folder.
+				// A stored ReviewCount is -1 until the item is first watched to its end, so the
+				// increment turns it into the number of full watches that the tests below read.
 				item.ReviewCount++;
 				parent.ReviewCount += item.ReviewCount;
 				parent.ProgressMax ++;
@@ -133,12 +132,9 @@ namespace SHIELD.WatchHistory
 					parent.WatchCount++;
 					parent.CompleteWatchCount++;
 					parent.ProgressValue++;
+					// A fully watched item counts its whole length as watched in the folder's sum.
+					parent.WatchedTimeInSec += item.TotalTimeInSec - item.WatchedTimeInSec;
 					item.WatchedTimeInSec = item.TotalTimeInSec;
-					// These two lines assign rather than add, so after this branch the top
-					// folder's times reflect only the latest item, not the sum built up on lines
-					// 185 and 186.
-					parent.WatchedTimeInSec = item.TotalTimeInSec;
-					parent.TotalTimeInSec = item.TotalTimeInSec;
 				}
 				else
 				{
@@ -198,8 +194,6 @@ namespace SHIELD.WatchHistory
 						subObject.WatchCount++;
 						subObject.CompleteWatchCount++;
 						subObject.ProgressValue++;
-						subObject.WatchedTimeInSec = item.TotalTimeInSec;
-						subObject.TotalTimeInSec = item.TotalTimeInSec;
 					}
 					else
 					{
@@ -455,15 +449,15 @@ namespace SHIELD.WatchHistory
 				pdfDocument.Close();
 				writer.Dispose();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				// The close order here differs from the success path: document.Close runs last,
-				// after the pdfDocument and writer are already closed.
+				// after the pdfDocument and writer are already closed. The caller logs and shows
+				// the error instead of its success message.
 				pdfDocument.Close();
 				writer.Dispose();
 				document.Close();
-				Utils.LogFile(ex.Message, ex.ToString(), "");
-				MessageBox.Show(ex.Message);
+				throw;
 			}
 		}
 		private object GetPropertyValue(object item, string propertyName)

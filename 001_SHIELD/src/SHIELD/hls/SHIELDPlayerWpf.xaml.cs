@@ -188,8 +188,12 @@ namespace SHIELD.hls
                 timer.Start();
                 stopwatch.Start();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // Without the page or its protection the player cannot be used.
+                SMP_WINDOWS.Utils.LogFile(ex.Message, ex.ToString(), "");
+                MessageBox.Show(ex.Message);
+                Close();
             }
         }
 
@@ -283,6 +287,9 @@ namespace SHIELD.hls
                 }
                 else
                 {
+                    // Minimizing removed the keyboard hook as well; it is set again here.
+                    if (kbh_HookProc != null && kbh_Handle == IntPtr.Zero)
+                        HookKeyboard();
                     RegisterHotKey();
                 }
             }
@@ -465,6 +472,7 @@ namespace SHIELD.hls
             {
                 if (kbh_Handle != IntPtr.Zero)
                     KeyboardHook.UnhookWindowsHookEx(kbh_Handle);
+                kbh_Handle = IntPtr.Zero;
             }
             catch (Exception ex)
             {
