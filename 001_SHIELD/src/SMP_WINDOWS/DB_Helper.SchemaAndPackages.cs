@@ -270,7 +270,7 @@ namespace SMP_WINDOWS
             List<MediaRecord> mediaRecords = new List<MediaRecord>();
             try
             {
-                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
                 {
                     conn.Open();
                     // The WHERE filter on the joined package name drops media rows with no
@@ -326,7 +326,7 @@ namespace SMP_WINDOWS
         {
             try
             {
-                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
                 {
                     conn.Open();
                     string rawQuery = "";
@@ -391,7 +391,7 @@ namespace SMP_WINDOWS
 
                 }
                 string insertQuery = insertQueryBuilder.ToString();
-                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
                 {
                     conn.Open();
                     using (SQLiteCommand command = conn.CreateCommand())
@@ -429,7 +429,7 @@ namespace SMP_WINDOWS
         /// <summary>
         /// With New=False, opening fails while the file is missing; getInstance makes it first.
         /// </summary>
-        private static string ConnectionString2
+        private static string ConnectionString
         {
             get { return "Data Source=" + DB_NAME + ";Version=3;New=False;Compress=True;"; }
         }
@@ -490,7 +490,7 @@ namespace SMP_WINDOWS
             {
                 Utils.LogFile(ex.Message, ex.ToString());
             }
-            CreateTable_For_3_3();
+            CreateWatchHistoryTable();
         }
 
         private bool isTableExists(string tableName)
@@ -529,7 +529,7 @@ namespace SMP_WINDOWS
 
         private static void runSql(string sql, object[] values, Action<SQLiteCommand> run)
         {
-            using (SQLiteConnection conn = new SQLiteConnection(ConnectionString2))
+            using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
             {
                 conn.Open();
                 using (SQLiteCommand command = conn.CreateCommand())

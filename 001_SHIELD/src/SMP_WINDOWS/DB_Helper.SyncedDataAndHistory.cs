@@ -36,7 +36,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 string sql = "DELETE  FROM " + sTBL_SCREEN_CAPTURE_APPS + ";";
@@ -73,7 +73,7 @@ namespace SMP_WINDOWS
             try
             {
                 string deviceMac = Utils.GetMACAddress(null);
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 string sql = "SELECT " + Helpers.TBL_SCREEN_CAPTURE_APPS.COLUMN_NAMES.AppName + " FROM " + sTBL_SCREEN_CAPTURE_APPS; ;
@@ -116,7 +116,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 string sql = "INSERT INTO " + sTBL_ONLINE_PACKAGES + " ( " +
@@ -175,7 +175,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 string sql = "SELECT * FROM " + sTBL_ONLINE_PACKAGES + " WHERE " + Helpers.TBL_ONLINE_PACKAGE.COLUMN_NAMES.package_name + "='" + EscapeSqlText(name) + "';";
@@ -221,7 +221,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 command = m_dbConnection.CreateCommand();
@@ -267,7 +267,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 string sql = "";
@@ -306,7 +306,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
                 string sql = "SELECT * FROM " + sTBL_ONLINE_PACKAGES;
 
@@ -374,7 +374,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
                 string sql = "SELECT * FROM " + sTBL_ONLINE_PACKAGES + " WHERE " + TBL_ONLINE_PACKAGE.COLUMN_NAMES.package_name + "='" + EscapeSqlText(name) + "'";
 
@@ -425,7 +425,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 command = m_dbConnection.CreateCommand();
@@ -459,7 +459,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 command = m_dbConnection.CreateCommand();
@@ -496,7 +496,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 command = m_dbConnection.CreateCommand();
@@ -534,7 +534,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 command = m_dbConnection.CreateCommand();
@@ -577,7 +577,7 @@ namespace SMP_WINDOWS
 
             try
             {
-                m_dbConnection = new SQLiteConnection(ConnectionString2);
+                m_dbConnection = new SQLiteConnection(ConnectionString);
                 m_dbConnection.Open();
 
                 string sql = "SELECT * FROM " + sTBL_ONLINE_PACKAGES + " WHERE " + TBL_ONLINE_PACKAGE.COLUMN_NAMES.package_name + "='" + EscapeSqlText(package_Name) + "';";
@@ -628,7 +628,7 @@ namespace SMP_WINDOWS
             List<COMPETITION_RANKS_TABLE> result = new List<COMPETITION_RANKS_TABLE>();
             try
             {
-                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString))
                 {
                     m_dbConnection.Open();
 
@@ -672,7 +672,7 @@ namespace SMP_WINDOWS
             MediaRecord record = new MediaRecord();
             try
             {
-                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString))
                 {
                     m_dbConnection.Open();
 
@@ -720,7 +720,7 @@ namespace SMP_WINDOWS
         {
             try
             {
-                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString))
                 {
                     m_dbConnection.Open();
                     // Watched time past the stored total stretches the total to match, so the
@@ -769,14 +769,14 @@ namespace SMP_WINDOWS
         /// database does nothing. INTEGER PRIMARY KEY makes Id the rowid, so inserts that leave it
         /// out get a number assigned.
         /// </summary>
-        private void CreateTable_For_3_3()
+        private void CreateWatchHistoryTable()
         {
             try
 
             {
                 if (!isTableExists("WatchHistory"))
                 {
-                    using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString2))
+                    using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString))
                     {
                         m_dbConnection.Open();
 
@@ -810,7 +810,7 @@ namespace SMP_WINDOWS
         {
             try
             {
-                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString))
                 {
                     m_dbConnection.Open();
 
@@ -843,7 +843,7 @@ namespace SMP_WINDOWS
             List<WatchHistory.WatchItem> records = new List<WatchHistory.WatchItem>();
             try
             {
-                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString))
                 {
                     m_dbConnection.Open();
                     // Dates are stored as yyyy-MM-dd, so comparing them as text orders them by
@@ -919,7 +919,7 @@ namespace SMP_WINDOWS
             List<WatchHistory.WatchItem> records = new List<WatchHistory.WatchItem>();
             try
             {
-                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection m_dbConnection = new SQLiteConnection(ConnectionString))
                 {
                     m_dbConnection.Open();
                     using (SQLiteCommand command = m_dbConnection.CreateCommand())

@@ -32,14 +32,14 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
                 List<QUESTIONS_TABLE> qt_List = new List<QUESTIONS_TABLE> { };
                 QUESTIONS_TABLE qt_obj = null;
                 // TestID is compared as quoted text, with single quotes doubled by EscapeSql.
-                string cmd1 = string.Format("SELECT * FROM " + sQUESTIONS_TABLE + " WHERE TestID='{0}'", EscapeSql(TestID));
+                string sql = string.Format("SELECT * FROM " + sQUESTIONS_TABLE + " WHERE TestID='{0}'", EscapeSql(TestID));
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
@@ -84,11 +84,11 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
-                string cmd1 = "DELETE FROM " + sQUESTIONS_TABLE + " WHERE " + QUESTIONS_TABLE.COLUMN_NAMES.TestID + "='" + EscapeSql(TestID) + "'";
+                string sql = "DELETE FROM " + sQUESTIONS_TABLE + " WHERE " + QUESTIONS_TABLE.COLUMN_NAMES.TestID + "='" + EscapeSql(TestID) + "'";
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
                 // Setting the transaction on the command keeps the delete and its commit on the
                 // same connection.
@@ -121,10 +121,10 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
 
-                string cmd1 = "INSERT INTO " + sQUESTIONS_TABLE + " (" + QUESTIONS_TABLE.COLUMN_NAMES.Question
+                string sql = "INSERT INTO " + sQUESTIONS_TABLE + " (" + QUESTIONS_TABLE.COLUMN_NAMES.Question
                     + ", " + QUESTIONS_TABLE.COLUMN_NAMES.QuestionNumber +
                     ", " + QUESTIONS_TABLE.COLUMN_NAMES.UserAnswer +
                     ", " + QUESTIONS_TABLE.COLUMN_NAMES.UserAnswerValue +
@@ -139,7 +139,7 @@ namespace SMP_WINDOWS
                     "'" + qtobj.TestID.ToString() + "'" +
                     " )";
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
                 cmd.Transaction = conn.BeginTransaction();
                 cmd.ExecuteNonQuery();
@@ -169,7 +169,7 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
                 cmd = conn.CreateCommand();
                 cmd.CommandTimeout = 0;
@@ -182,7 +182,7 @@ namespace SMP_WINDOWS
                     // logged and the method returns false.
                     try
                     {
-                        string cmd1 = "INSERT INTO " + sQUESTIONS_TABLE + " (" + QUESTIONS_TABLE.COLUMN_NAMES.Question
+                        string sql = "INSERT INTO " + sQUESTIONS_TABLE + " (" + QUESTIONS_TABLE.COLUMN_NAMES.Question
                     + ", " + QUESTIONS_TABLE.COLUMN_NAMES.QuestionNumber +
                     ", " + QUESTIONS_TABLE.COLUMN_NAMES.UserAnswer +
                     ", " + QUESTIONS_TABLE.COLUMN_NAMES.UserAnswerValue +
@@ -196,7 +196,7 @@ namespace SMP_WINDOWS
                     "'" + qtobj.Status.ToString() + "'," +
                     "'" + qtobj.TestID.ToString() + "'" +
                     " )";
-                        cmd.CommandText = cmd1;
+                        cmd.CommandText = sql;
                         cmd.ExecuteNonQuery();
                     }
                     catch (Exception)
@@ -232,16 +232,16 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
                 List<TESTS_SCORES_TABLE> tst_scr_List = new List<TESTS_SCORES_TABLE> { };
                 TESTS_SCORES_TABLE tst_scr_obj = null;
                 // The inner join drops scores whose TestID has no matching row in the tests table.
                 // Only rows with IsSubmittedToServer = 0 are returned.
-                string cmd1 = string.Format("select a.* from " + sTESTS_SCORES_TABLE + " a inner join " + sTESTS_TABLE + " b on b.ID=a.TestID where a.IsSubmittedToServer=0");
+                string sql = string.Format("select a.* from " + sTESTS_SCORES_TABLE + " a inner join " + sTESTS_TABLE + " b on b.ID=a.TestID where a.IsSubmittedToServer=0");
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
@@ -283,13 +283,13 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
                 COMPETITION_RANKS_TABLE cmpt_rank_obj = null;
-                string cmd1 = string.Format("SELECT * FROM " + sCOMPETITION_RANKS_TABLE + " WHERE ID='{0}';", EscapeSql(ID));
+                string sql = string.Format("SELECT * FROM " + sCOMPETITION_RANKS_TABLE + " WHERE ID='{0}';", EscapeSql(ID));
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
                 SQLiteDataReader reader = cmd.ExecuteReader();
                 // If several rows share the ID, the object from the last row is returned. If there
@@ -330,13 +330,13 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
 
-                string cmd1 = string.Format("select ID, AttemptedMarks, MarksGained from " + sCOMPETITION_TABLE);
+                string sql = string.Format("select ID, AttemptedMarks, MarksGained from " + sCOMPETITION_TABLE);
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
 
                 // Counted per row read, including rows with empty marks.
@@ -389,7 +389,7 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
 
                 List<ProgressModel> pm_list = new List<ProgressModel>();
@@ -397,10 +397,10 @@ namespace SMP_WINDOWS
                 // Marks are summed per ID and Name before the percentage is taken, so a
                 // competition with several rows is weighted by its marks. For example, 30/40 plus
                 // 10/60 gives 40 * 100 / 100 = 40.
-                string cmd1 = string.Format("select ID, Name, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sCOMPETITION_TABLE + " group by ID, Name order by ID asc");
+                string sql = string.Format("select ID, Name, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sCOMPETITION_TABLE + " group by ID, Name order by ID asc");
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
 
                 SQLiteDataReader reader = cmd.ExecuteReader();
@@ -446,17 +446,17 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
 
                 List<ProgressModel> pm_list = new List<ProgressModel>();
 
                 // Only subjects of the competition carried in pm.pComp_id are listed. The returned
                 // items carry pSub_id, which the topic breakdown then filters on.
-                string cmd1 = string.Format("select ID, Name, CompetitionID, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sSUBJECTS_TABLE + " WHERE CompetitionID='{0}' group by ID, Name, CompetitionID order by ID asc", EscapeSql(pm.pComp_id));
+                string sql = string.Format("select ID, Name, CompetitionID, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sSUBJECTS_TABLE + " WHERE CompetitionID='{0}' group by ID, Name, CompetitionID order by ID asc", EscapeSql(pm.pComp_id));
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
 
                 SQLiteDataReader reader = cmd.ExecuteReader();
@@ -501,17 +501,17 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
 
                 List<ProgressModel> pm_list = new List<ProgressModel>();
 
                 // Both the competition and the subject ID from pm must match. pm must have come
                 // from the subject breakdown, or pSub_id will not filter as intended.
-                string cmd1 = string.Format("select ID, Name, CompetitionID, SubjectID, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sTOPICS_TABLE + " WHERE CompetitionID='{0}' AND SubjectID='{1}' group by ID, Name, CompetitionID, SubjectID order by ID asc", EscapeSql(pm.pComp_id), EscapeSql(pm.pSub_id));
+                string sql = string.Format("select ID, Name, CompetitionID, SubjectID, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sTOPICS_TABLE + " WHERE CompetitionID='{0}' AND SubjectID='{1}' group by ID, Name, CompetitionID, SubjectID order by ID asc", EscapeSql(pm.pComp_id), EscapeSql(pm.pSub_id));
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
 
                 SQLiteDataReader reader = cmd.ExecuteReader();
@@ -557,17 +557,17 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
 
                 List<ProgressModel> pm_list = new List<ProgressModel>();
 
                 // This filters on the topic only. In each returned item, pSub_id holds the
                 // subtopic's own ID, not a subject ID.
-                string cmd1 = string.Format("select ID, Name, TopicID, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sSUB_TOPICS_TABLE + " WHERE TopicID='{0}' group by ID, Name, TopicID order by ID asc", EscapeSql(pm.pTop_id));
+                string sql = string.Format("select ID, Name, TopicID, sum(AttemptedMarks) AttemptedMarks, sum(MarksGained) MarksGained from " + sSUB_TOPICS_TABLE + " WHERE TopicID='{0}' group by ID, Name, TopicID order by ID asc", EscapeSql(pm.pTop_id));
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
 
                 SQLiteDataReader reader = cmd.ExecuteReader();
@@ -614,13 +614,13 @@ namespace SMP_WINDOWS
             {
                 // The using blocks close the connection and command even on the early return
                 // inside.
-                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString2))
+                using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
                 {
                     conn.Open();
 
                     // Each LIKE '%ext' is a suffix match on the file name. SQLite LIKE ignores
                     // ASCII case, so upper-case extensions match too.
-                    string cmd1 = @"select filename, TotalDuration, CompletedDuration, ReviewCount 
+                    string sql = @"select filename, TotalDuration, CompletedDuration, ReviewCount 
                     from " + MEDIA_TABLE_NAME + @" 
                     where filename like '%" + FileTypesExtension.mp4 + @"' 
                     or filename like '%" + FileTypesExtension.swf + @"' 
@@ -633,7 +633,7 @@ namespace SMP_WINDOWS
 
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = cmd1;
+                        cmd.CommandText = sql;
                         SQLiteDataReader reader = cmd.ExecuteReader();
                         while (reader.Read())
                         {
@@ -684,7 +684,7 @@ namespace SMP_WINDOWS
             SQLiteCommand cmd = null;
             try
             {
-                conn = new SQLiteConnection(ConnectionString2);
+                conn = new SQLiteConnection(ConnectionString);
                 conn.Open();
 
                 List<ProgressModel> pm_list = new List<ProgressModel>();
@@ -692,11 +692,11 @@ namespace SMP_WINDOWS
                 List<MediaRecord> MediaRecord_List = new List<MediaRecord>();
                 // The file filter matches the one in getReadingProgressForDashboard, though the
                 // extensions are listed in a different order.
-                string cmd1 = string.Format("select filename, TotalDuration, CompletedDuration, ReviewCount from " + MEDIA_TABLE_NAME + " where ");
-                cmd1 = cmd1 + string.Format(" filename like '%" + FileTypesExtension.mp4 + "' or filename like '%" + FileTypesExtension.pdf + "' or filename like '%" + FileTypesExtension.swf + "' or filename like '%" + FileTypesExtension.epub + "' or filename like '%" + FileTypesExtension.mp3 + "'");
+                string sql = string.Format("select filename, TotalDuration, CompletedDuration, ReviewCount from " + MEDIA_TABLE_NAME + " where ");
+                sql = sql + string.Format(" filename like '%" + FileTypesExtension.mp4 + "' or filename like '%" + FileTypesExtension.pdf + "' or filename like '%" + FileTypesExtension.swf + "' or filename like '%" + FileTypesExtension.epub + "' or filename like '%" + FileTypesExtension.mp3 + "'");
 
                 cmd = conn.CreateCommand();
-                cmd.CommandText = cmd1;
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = 0;
 
                 SQLiteDataReader reader = cmd.ExecuteReader();
