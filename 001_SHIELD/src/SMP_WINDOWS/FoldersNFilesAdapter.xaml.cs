@@ -621,8 +621,8 @@ namespace SMP_WINDOWS
                     }
                     if (new FileInfo(filePath).Length <= 0)
                     {
-						MessageBoxResult res3 = MessageBox.Show("File not available offline.\nDo you want to continue download & play?", "Download file(s)", MessageBoxButton.YesNo);
-						if (res3 == MessageBoxResult.Yes)
+						MessageBoxResult answer = MessageBox.Show("File not available offline.\nDo you want to continue download & play?", "Download file(s)", MessageBoxButton.YesNo);
+						if (answer == MessageBoxResult.Yes)
 							btnDownloadFile_Click(btn, e);
 						return;
 
@@ -954,7 +954,7 @@ namespace SMP_WINDOWS
                     if (Utils.checkAeroEnabled() == false)
                     {
                         msg = "Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'";
-                        System.Windows.Forms.DialogResult activeRecorderResultSS = System.Windows.Forms.MessageBox.Show(zoomWindow, msg, "Windows Aero theme disabled!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show(zoomWindow, msg, "Windows Aero theme disabled!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                         UpdateZoomStatus(msg);
                     }
                     if (IsMultiMonitorsFound)
@@ -1029,7 +1029,7 @@ namespace SMP_WINDOWS
                     if (Utils.checkAeroEnabled() == false)
                     {
                         msg = "Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'";
-                        System.Windows.Forms.DialogResult activeRecorderResultSS = System.Windows.Forms.MessageBox.Show(LiveSourceWindow, msg, "Windows Aero theme disabled!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show(LiveSourceWindow, msg, "Windows Aero theme disabled!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
                     if (IsMultiMonitorsFound)
                     {
@@ -1097,8 +1097,8 @@ namespace SMP_WINDOWS
                     return;
                 }
                 IsLargeMonitorFound = false;
-                List<System.Drawing.PointF> aa = SHIELD.Helpers.ScreenDetector.GetDesktopMonitorsPhysicalSize();
-                foreach (System.Drawing.PointF sc in aa)
+                List<System.Drawing.PointF> monitorSizes = SHIELD.Helpers.ScreenDetector.GetDesktopMonitorsPhysicalSize();
+                foreach (System.Drawing.PointF sc in monitorSizes)
                 {
                     if (SHIELD.Helpers.ScreenDetector.GetMonitorSizeInMMToInches(sc) > iMaxScreenSize)
                     {
@@ -1120,7 +1120,7 @@ namespace SMP_WINDOWS
                     SHIELD.KeyboardHook.CallNextHookEx(kbh_Handle, nCode, wParam, lParam);
                     return 0;
                 }
-                if (wParam == 0x0100)
+                if (wParam == SHIELD.KeyboardHook.WM_KEYDOWN)
                 {
                     IntPtr ptr = lParam;
                     SHIELD.KeyboardHook.KBDLLHOOKSTRUCT hookStruct = (SHIELD.KeyboardHook.KBDLLHOOKSTRUCT)Marshal.PtrToStructure(ptr, typeof(SHIELD.KeyboardHook.KBDLLHOOKSTRUCT));
@@ -1403,7 +1403,7 @@ namespace SMP_WINDOWS
                     Utils.DisableAero(false);
                     if (!Utils.checkAeroEnabled())
                     {
-                        MessageBoxResult resultss = MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'", "Windows Aero theme disabled!", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'", "Windows Aero theme disabled!", MessageBoxButton.OK, MessageBoxImage.Error);
                         return true;
                     }
                 }
@@ -1411,8 +1411,8 @@ namespace SMP_WINDOWS
                 int allowedMaxScreenCount = Convert.ToInt32(SHIELD.Helpers.AppSettings.GetValueForKey("App2.config", "MaxAllowedScreens"));
                 if (SHIELD.Helpers.ScreenDetector.GetDesktopMonitorsCount() > allowedMaxScreenCount)
                 {
-                    string message9 = "You are running app in multiple monitor(s)\nMaximum " + allowedMaxScreenCount + " monitor(s) are allolwed\nPlease disconnect others and try again.";
-                    MessageBox.Show(message9, "multiple monitor(s) detected", MessageBoxButton.OK, MessageBoxImage.Error);
+                    string message = "You are running app in multiple monitor(s)\nMaximum " + allowedMaxScreenCount + " monitor(s) are allolwed\nPlease disconnect others and try again.";
+                    MessageBox.Show(message, "multiple monitor(s) detected", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
                 }
 
@@ -1429,8 +1429,8 @@ namespace SMP_WINDOWS
                 }
                 if (isLargeScreenFound)
                 {
-                    string message9 = "You are running app in large monitor(s)\nMaximum " + allowedScreenSize + " inches monitor(s) are allolwed\nPlease connect to monitor(s) with allowed size and try again.";
-                    MessageBox.Show(message9, "Large monitor(s) detected", MessageBoxButton.OK, MessageBoxImage.Error);
+                    string message = "You are running app in large monitor(s)\nMaximum " + allowedScreenSize + " inches monitor(s) are allolwed\nPlease connect to monitor(s) with allowed size and try again.";
+                    MessageBox.Show(message, "Large monitor(s) detected", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
                 }
                 SHIELD.Helpers.CheckvideoForCapturingApps.clearApps();
@@ -1439,8 +1439,8 @@ namespace SMP_WINDOWS
                 {
 
                     string appNames = string.Join(",\n", detectedApplication.Select(x => x.Key).ToList());
-                    string message9 = "SHIELD detected a screen recording / video capturing application by name\n" + appNames + "\nThis needs to be closed while running SHIELD.";
-                    MessageBoxResult resultss = MessageBox.Show(message9, "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Error);
+                    string message = "SHIELD detected a screen recording / video capturing application by name\n" + appNames + "\nThis needs to be closed while running SHIELD.";
+                    MessageBox.Show(message, "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
                 }
             }
@@ -1874,8 +1874,8 @@ namespace SMP_WINDOWS
                             string filePath = this.filePath.Replace(currentPkgPath, "");
                             if (DB_Helper.getInstance().isMediaExists(filePath))
                             {
-                                MessageBoxResult res2 = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
-                                switch (res2)
+                                MessageBoxResult answer = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
+                                switch (answer)
                                 {
                                     case MessageBoxResult.Yes:
                                         {
@@ -1896,8 +1896,8 @@ namespace SMP_WINDOWS
                             }
                             else
                             {
-                                MessageBoxResult res2 = MessageBox.Show("System could not play this file.\nIt might work if you import it again.\nDo you want to import it?", "Error", MessageBoxButton.YesNo);
-                                switch (res2)
+                                MessageBoxResult answer = MessageBox.Show("System could not play this file.\nIt might work if you import it again.\nDo you want to import it?", "Error", MessageBoxButton.YesNo);
+                                switch (answer)
                                 {
                                     case MessageBoxResult.Yes:
                                         {
@@ -2145,8 +2145,8 @@ namespace SMP_WINDOWS
                             string filePath = this.filePath.Replace(currentPkgPath, "");
                             if (DB_Helper.getInstance().isMediaExists(filePath))
                             {
-                                MessageBoxResult res2 = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
-                                switch (res2)
+                                MessageBoxResult answer = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
+                                switch (answer)
                                 {
                                     case MessageBoxResult.Yes:
                                         {
@@ -2167,8 +2167,8 @@ namespace SMP_WINDOWS
                             }
                             else
                             {
-                                MessageBoxResult res2 = MessageBox.Show("System could not play this file.\nIt might work if you import it again.\nDo you want to import it?", "Error", MessageBoxButton.YesNo);
-                                switch (res2)
+                                MessageBoxResult answer = MessageBox.Show("System could not play this file.\nIt might work if you import it again.\nDo you want to import it?", "Error", MessageBoxButton.YesNo);
+                                switch (answer)
                                 {
                                     case MessageBoxResult.Yes:
                                         {
@@ -2370,30 +2370,30 @@ namespace SMP_WINDOWS
                     var thumbsFolder = System.Configuration.ConfigurationManager.AppSettings.Get("thumbsFolder");
                     var TestsFolder = System.Configuration.ConfigurationManager.AppSettings.Get("TestsFolder");
                     System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("");
-                    string generatedFilePath0 = "";
-                    string generatedFilePath2 = "";
+                    string thumbPath = "";
+                    string thumbPathWithoutExtension = "";
                     if (relativefullName.Contains(TestsFolder))
                     {
                         regex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(TestsFolder));
-                        generatedFilePath0 = regex.Replace(relativefullName, thumbsFolder, 1);
+                        thumbPath = regex.Replace(relativefullName, thumbsFolder, 1);
                     }
                     else
                     {
                         regex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(currentPkgName));
-                        generatedFilePath0 = regex.Replace(relativefullName, currentPkgName + "\\" + thumbsFolder, 1);
+                        thumbPath = regex.Replace(relativefullName, currentPkgName + "\\" + thumbsFolder, 1);
                     }
                     
 
-                    int index = generatedFilePath0.LastIndexOf('.');
+                    int index = thumbPath.LastIndexOf('.');
                     if (index >= 0)
-                        generatedFilePath0 = generatedFilePath0.Substring(0, index) + "_" + generatedFilePath0.Substring(index + 1);
+                        thumbPath = thumbPath.Substring(0, index) + "_" + thumbPath.Substring(index + 1);
 
-                    imageSourcePath = System.IO.Path.GetFullPath(currentPkgPath + "\\" + generatedFilePath0 + ".png");
+                    imageSourcePath = System.IO.Path.GetFullPath(currentPkgPath + "\\" + thumbPath + ".png");
                     if (!System.IO.File.Exists(imageSourcePath))
                     {
                         if (index >= 0)
-                            generatedFilePath2 = generatedFilePath0.Substring(0, index) + ".png";
-                        imageSourcePath = System.IO.Path.GetFullPath(currentPkgPath + "\\" + generatedFilePath2);
+                            thumbPathWithoutExtension = thumbPath.Substring(0, index) + ".png";
+                        imageSourcePath = System.IO.Path.GetFullPath(currentPkgPath + "\\" + thumbPathWithoutExtension);
                     }
 
                 }
@@ -2503,22 +2503,22 @@ namespace SMP_WINDOWS
                 {
                     eaft.decrypter.MediaRecord mr = convertAndAdd.getMediaRecord();
 
-                    string thumbsFolder = "";
+                    string thumbname = "";
                     string filePath = mr.getFilePath().Replace(currentPkgPath, "");
                     try
                     {
-                        var thumbsFolderCofig = System.Configuration.ConfigurationManager.AppSettings.Get("thumbsFolder");
+                        var thumbsFolder = System.Configuration.ConfigurationManager.AppSettings.Get("thumbsFolder");
                         var TestsFolder = System.Configuration.ConfigurationManager.AppSettings.Get("TestsFolder");
                         if (mr.getThumbname() != null)
                         {
                             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(filePath.Contains(TestsFolder) ? TestsFolder : currentPkgName));
-                            string generatedFilePath0 = regex.Replace(filePath, thumbsFolderCofig, 1);
+                            string thumbPath = regex.Replace(filePath, thumbsFolder, 1);
 
-                            int index = generatedFilePath0.LastIndexOf('.');
+                            int index = thumbPath.LastIndexOf('.');
                             if (index >= 0)
-                                generatedFilePath0 = generatedFilePath0.Substring(0, index) + "_" + generatedFilePath0.Substring(index + 1);
+                                thumbPath = thumbPath.Substring(0, index) + "_" + thumbPath.Substring(index + 1);
 
-                            thumbsFolder = generatedFilePath0 + ".png";
+                            thumbname = thumbPath + ".png";
                         }
                     }
                     catch (Exception ed) { }
@@ -2526,7 +2526,7 @@ namespace SMP_WINDOWS
                     mediaRecord.filePath = filePath;
                     string[] arrayOfTitle = mr.getTitle().Split('\\');
                     mediaRecord.title = arrayOfTitle[arrayOfTitle.Length - 1];
-                    mediaRecord.thumbname = thumbsFolder.Replace("/", "\\");
+                    mediaRecord.thumbname = thumbname.Replace("/", "\\");
                     mediaRecord.key = mr.getKey();
                     mediaRecord.token = mr.getToken();
                     mediaRecord.enabled = true;
