@@ -81,13 +81,12 @@ namespace SHIELD.WatchHistory
 		}
 		private void CreateTree(WatchItem item)
 		{
-			// Splits the stored path on backslashes and drops the first segment, then line 160
-			// drops the last segment (the file name), leaving only the folder chain. Example:
+			// Splits the stored path on backslashes and drops the first segment, then the next
+			// line drops the last segment (the file name), leaving only the folder chain. Example:
 			// "X\Course\Week1\a.eub" gives ["Course", "Week1"]. A path with fewer than three
 			// segments leaves the list empty, and First() then throws.
 			var foldersOnly = item.Item.Split('\\').Skip(1).ToList();
-			var xx = foldersOnly.Take(foldersOnly.Count - 1).ToList();
-			foldersOnly = xx;
+			foldersOnly = foldersOnly.Take(foldersOnly.Count - 1).ToList();
 			// Entries whose top folder starts with "." are left out of the tree entirely.
 			if (foldersOnly.First().StartsWith("."))
 			{
@@ -160,27 +159,27 @@ namespace SHIELD.WatchHistory
 			{
 				// Looks up the parent folder by its name together with its ancestor path, which
 				// was built in earlier iterations; parentTree must still hold the path above
-				// foldersOnly[i - 1] here, so line 223 has to run after this lookup.
+				// foldersOnly[i - 1] here, so parentTree is extended only after this lookup.
 				var previousFolder = allWatchItems.First(x => ((WatchItem)x.Header).Item == foldersOnly[i - 1] && ((WatchItem)x.Header).Parent == parentTree);
-				var existingChild = ((List<TreeViewItem>)previousFolder.ItemsSource).ToList();
-				var existingChild2 = existingChild.FirstOrDefault(x => ((WatchItem)x.Header).Item == foldersOnly[i]);
+				var children = ((List<TreeViewItem>)previousFolder.ItemsSource).ToList();
+				var child = children.FirstOrDefault(x => ((WatchItem)x.Header).Item == foldersOnly[i]);
 				parentTree += "/" + foldersOnly[i - 1];
-				if (existingChild2 == null)
+				if (child == null)
 				{
-					existingChild2 = new TreeViewItem
+					child = new TreeViewItem
 					{
 						Header = new WatchItem { Item = foldersOnly[i], Parent = parentTree },
 						ItemsSource = new List<TreeViewItem>()
 					};
-					existingChild.Add(existingChild2);
+					children.Add(child);
 					// The ItemsSource is cleared before a new sorted list is assigned, so the
 					// TreeView picks up the change; List<T> raises no change notifications.
 					previousFolder.ItemsSource = null;
-					previousFolder.ItemsSource = existingChild.OrderBy(x => ((WatchItem)x.Header).Item.ToString(), new CustomComparer()).ToList();
-					allWatchItems.Add(existingChild2);
+					previousFolder.ItemsSource = children.OrderBy(x => ((WatchItem)x.Header).Item.ToString(), new CustomComparer()).ToList();
+					allWatchItems.Add(child);
 				}
 
-				if (existingChild2.Header is WatchItem subObject)
+				if (child.Header is WatchItem subObject)
 				{
 					subObject.WatchedTimeInSec += item.WatchedTimeInSec;
 					subObject.TotalTimeInSec += item.TotalTimeInSec;
@@ -217,7 +216,7 @@ namespace SHIELD.WatchHistory
 
 			// parentTree now holds the path above the last folder, so this finds the deepest
 			// folder node created or updated in the loop.
-			var parent2 = allWatchItems.First(x => ((WatchItem)x.Header).Item == foldersOnly.Last() && ((WatchItem)x.Header).Parent == parentTree);
+			var lastFolder = allWatchItems.First(x => ((WatchItem)x.Header).Item == foldersOnly.Last() && ((WatchItem)x.Header).Parent == parentTree);
 			WatchItem lastItem = new WatchItem
 			{
 				Item = item.Item.Split('\\').Last(),
@@ -256,10 +255,10 @@ namespace SHIELD.WatchHistory
 			// "Intro.part1", and "eub" is passed to GetMediaType.
 			lastItem.Item = string.Join(".", name.Take(name.Length - 1));
 			lastItem.MediaType = GetMediaType(name.Last());
-			var nySubitems = ((List<TreeViewItem>)parent2.ItemsSource).ToList();
-			nySubitems.Add(new TreeViewItem() { Header = lastItem });
-			parent2.ItemsSource = null;
-			parent2.ItemsSource = nySubitems.OrderBy(x => ((WatchItem)x.Header).Item, new CustomComparer()).ToList();
+			var subItems = ((List<TreeViewItem>)lastFolder.ItemsSource).ToList();
+			subItems.Add(new TreeViewItem() { Header = lastItem });
+			lastFolder.ItemsSource = null;
+			lastFolder.ItemsSource = subItems.OrderBy(x => ((WatchItem)x.Header).Item, new CustomComparer()).ToList();
 		}
 		/// <summary>
 		/// Any extension other than "eub" or "epd", including none, is reported as Audio.
