@@ -95,8 +95,8 @@ namespace SMP_WINDOWS
                                                 Package.COLUMN_NAMES.EXPIRY_DATE + " TEXT, " +
                                                 Package.COLUMN_NAMES.IS_PACKAGE_EXPIRED + " INTEGER NOT NULL DEFAULT " + (int)Package.IsPackageExpired.False + ", " +
                                                 Package.COLUMN_NAMES.IS_QUESTION_BANK_ADDED + " INTEGER NOT NULL DEFAULT " + (int)Package.IsQuestionBankAdded.False + ", " +
-                                                Package.COLUMN_NAMES.OpenLimit+ " INTEGER NOT NULL DEFAULT " + (int)0 + ", " +
-                                                Package.COLUMN_NAMES.OriginalOpenLimit + " INTEGER NOT NULL DEFAULT " + (int)0 + ")";
+                                                Package.COLUMN_NAMES.OpenLimit+ " INTEGER NOT NULL DEFAULT 0, " +
+                                                Package.COLUMN_NAMES.OriginalOpenLimit + " INTEGER NOT NULL DEFAULT 0)";
         static string createCOMPANY_TABLE = "CREATE TABLE " + sCOMPANY_TABLE +
                                             "(" + COMPANY_TABLE.COLUMN_NAMES.ID + " INTEGER PRIMARY KEY, " +
                                             COMPANY_TABLE.COLUMN_NAMES.Name + " TEXT NOT NULL)";
