@@ -20,25 +20,25 @@ namespace DeleteFile
                     filename = arg;
                 }
             }
-            string processName = "";
+            string dbFileName = "";
             // Dots are checked before spaces, so "My App.x" becomes "ispw_my appx.db". Only names
             // with a dot or a space are lowercased.
             if (filename.Contains("."))
             {
-                processName = "ispw_"+filename.Replace(".", "").ToLower()+ ".db";
+                dbFileName = "ispw_"+filename.Replace(".", "").ToLower()+ ".db";
             }
             else if (filename.Contains(" "))
             {
-                processName = "ispw_" + filename.Replace(" ", "").ToLower() + ".db";
+                dbFileName = "ispw_" + filename.Replace(" ", "").ToLower() + ".db";
             }
             else
             {
-                processName = "ispw_" + filename + ".db";
+                dbFileName = "ispw_" + filename + ".db";
             }
             // The name "top" maps to a different data file.
-            if (processName == "ispw_top.db")
+            if (dbFileName == "ispw_top.db")
             {
-                processName = "ispw_topgmat.db";
+                dbFileName = "ispw_topgmat.db";
             }
             
             string exeName = filename + ".exe";
@@ -46,14 +46,14 @@ namespace DeleteFile
 
             var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-            FileInfo myFile = new FileInfo(localAppData + "\\"+processName);
+            FileInfo dbFile = new FileInfo(localAppData + "\\"+dbFileName);
 
             var oProc = Process.GetProcesses().Where( n => n.ProcessName.Contains(processNameContains)).FirstOrDefault();
 
 
             #region
 
-            if (File.Exists(localAppData + "\\" + processName))
+            if (File.Exists(localAppData + "\\" + dbFileName))
             {
 
 
@@ -62,9 +62,9 @@ namespace DeleteFile
                 do
                 {
 
-                } while (IsFileLocked(myFile));
+                } while (IsFileLocked(dbFile));
 
-                File.Delete(localAppData + "\\" + processName);
+                File.Delete(localAppData + "\\" + dbFileName);
 
             }
             #endregion
@@ -78,7 +78,7 @@ namespace DeleteFile
                 System.IO.Directory.Delete(path, true);
             }
 
-            var cmdProcess2 = new Process
+            var appProcess = new Process
             {
                 StartInfo =
                 {
@@ -90,7 +90,7 @@ namespace DeleteFile
             // With no name given there is no program to start.
             if (filename != "")
             {
-                cmdProcess2.Start();
+                appProcess.Start();
             }
         }
 
