@@ -21,7 +21,7 @@ namespace SHIELD.Tests
             File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
             var start = new ProcessStartInfo("mono") { UseShellExecute = false };
-            start.ArgumentList.Add(TestEnvironment.RepoPath("002_DeleteFile", "bin", TestEnvironment.Configuration, "net48", "DeleteFile.exe"));
+            start.ArgumentList.Add(TestEnvironment.RepoPath("DeleteFile", "bin", TestEnvironment.Configuration, "net48", "DeleteFile.exe"));
             start.ArgumentList.Add(appName);
             start.Environment["MONO_IOMAP"] = "all";
             start.Environment["XDG_DATA_HOME"] = localAppData;
