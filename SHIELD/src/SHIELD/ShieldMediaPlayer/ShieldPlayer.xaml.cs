@@ -431,13 +431,13 @@ namespace SHIELD.ShieldMediaPlayer
                     // login ID nor name.
                     if (student.getName().ToLower() != "STU_lite".ToLower())
                     {
-                        var logIdId = student.getLoginID();
+                        var loginId = student.getLoginID();
                         var studentName = student.getName();
-                        if (!string.IsNullOrWhiteSpace(logIdId))
+                        if (!string.IsNullOrWhiteSpace(loginId))
                         {
-                            if (!_watermarkTextList.Contains(logIdId))
+                            if (!_watermarkTextList.Contains(loginId))
                             {
-                                _watermarkTextList.Add(logIdId);
+                                _watermarkTextList.Add(loginId);
                             }
                         }
 

@@ -203,7 +203,7 @@ namespace SHIELD.hls
         {
             _logoWindow?.Close();
 
-            int totalducration = 86400;
+            int totalDuration = 86400;
 
 
             stopwatch?.Stop();
@@ -214,7 +214,7 @@ namespace SHIELD.hls
 
             completedDuration = completedDuration + Convert.ToInt32(stopwatch?.ElapsedMilliseconds) / 1000;
 
-            DB_Helper.getInstance().saveFileReadingStatus(filePath.Replace(currentPkgPath, ""), totalducration, completedDuration, obj.reviewCount);
+            DB_Helper.getInstance().saveFileReadingStatus(filePath.Replace(currentPkgPath, ""), totalDuration, completedDuration, obj.reviewCount);
 
             try
             {
